@@ -1,0 +1,72 @@
+using System;
+
+using Android.App;
+using Android.Content;
+using Android.Media;
+using galbevan.mobile3.android.Location;
+using Activity = Android.App.Activity;
+
+namespace galbevan.mobile3.android
+{
+    //http://developer.xamarin.com/guides/android/user_interface/notifications/
+    public static class MyNotification
+    {
+        private static object notificationLock;
+
+        private static void HandleAction()
+        {
+        }
+
+        /// <summary>
+        /// Any type other than ScheduleChange or IncomingMessage is treated as a failed save and
+        /// opens TimekeepingActivity. Schedule changes ignore msg.
+        /// </summary>
+        public static void BackgroundNotification(shared.NotificationType notificationType, string msg)
+        {
+            Type inType;
+            string title;
+            string message;
+
+            if (notificationType == shared.NotificationType.ScheduleChange)
+            {
+                inType = typeof (ScheduleDifferencesActivity);
+                title = "Schedule Change";
+                message = "Your schedule has been changed";
+            }
+            else if(notificationType == shared.NotificationType.IncomingMessage)
+            {
+                inType = typeof (MessageLogActivity);
+                title = "Dispatch Message";
+                message = msg;
+            }
+            else
+            {
+                inType = typeof(TimekeepingActivity);
+                title = "Saving Failed";
+                message = msg;
+            }
+
+            var inCome = new Intent(Application.Context, inType);
+            // notificationId doubles as the request code, so each notification keeps its own
+            // PendingIntent instead of UpdateCurrent overwriting the previous one's.
+            var pendingIntent = PendingIntent.GetActivity(Application.Context, notificationId, inCome,PendingIntentFlags.UpdateCurrent);
+            var builder = new Notification.Builder(Application.Context)
+                .SetContentTitle(title)
+                .SetContentIntent(pendingIntent)
+                .SetSmallIcon(Resource.Drawable.ic_stat_name)
+                .SetContentText(message)
+                .SetAutoCancel(true)
+                .SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification));
+            Notification notfy = builder.Build();
+            var manager = Application.Context.GetSystemService(Context.NotificationService) as NotificationManager;
+            manager.Notify(notificationId, notfy);
+            // Counting down gives each notification a fresh id, so earlier ones are not replaced.
+            // The first uses 2147483647 and the next 2147483646.
+            notificationId--;
+        }
+
+        //Here initiate a notification value second so that it can show each notification when it arrives 
+        private  static int notificationId = int.MaxValue;
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace galbevan.mobile3.shared
+{
+    public class DeviceIdentification
+    {
+        public int Id { get; set; }
+    }
+}
