@@ -37,4 +37,12 @@ public partial class DatePickerFragment : DialogFragment, DatePickerDialog.IOnDa
         dialog.DatePicker.MinDate = (long)ts2.TotalMilliseconds;
         return dialog;
     }
+
+    /// <summary>
+    /// Hands the picked day, at midnight, to the handler; monthOfYear counts from zero.
+    /// </summary>
+    public void OnDateSet(Android.Widget.DatePicker view, int year, int monthOfYear, int dayOfMonth)
+    {
+        _dateSelectedHandler(new DateTime(year, monthOfYear + 1, dayOfMonth));
+    }
 }

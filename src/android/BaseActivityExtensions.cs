@@ -18,6 +18,7 @@ using Newtonsoft.Json.Serialization;
 using Java.Util;
 using galbevan.mobile3.shared.Services;
 using Microsoft.AppCenter.Crashes;
+using galbevan.mobile3.android.Location;
 
 namespace galbevan.mobile3.android
 {
@@ -332,6 +333,21 @@ namespace galbevan.mobile3.android
                             propInfo.SetValue(obj, prop);
                             break;
                         }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The holder overload: fills each public view property of a list row's holder with the
+        /// row's view whose id has the property's name, or null when there is none.
+        /// </summary>
+        public static void CreateControls<T>(this T obj, View view) where T : Java.Lang.Object
+        {
+            foreach (var propInfo in typeof(T).GetProperties())
+            {
+                if (typeof(View).IsAssignableFrom(propInfo.PropertyType))
+                {
+                    propInfo.SetValue(obj, view.FindViewById(Ctrl.GetResourceId(propInfo.Name)));
                 }
             }
         }

@@ -42,6 +42,20 @@ namespace galbevan.mobile3.android
 
         #region Lifecycle
 
+        protected override void OnCreate(Bundle bundle)
+        {
+            try
+            {
+                base.OnCreate(bundle);
+                SetContentView(Resource.Layout.EventDetail);
+                this.CreateBridge();
+            }
+            catch (Exception ex)
+            {
+                Insightful.Report(ex);
+            }
+        }
+
         protected override void OnResume()
         {
             try
@@ -117,6 +131,45 @@ namespace galbevan.mobile3.android
 
         #region Event Handling
 
+        public void ViewEventHandler(object e, EventArgs args)
+        {
+            try
+            {
+                var eventArgument = args as System.ComponentModel.PropertyChangedEventArgs;
+                if (eventArgument != null)
+                {
+                    switch (eventArgument.PropertyName)
+                    {
+                        case "IndicateError":
+                            IndicateError(this);
+                            break;
+                        case "NotificationMessage":
+                            MyNotification.NotificationMessage(this, VM, false);
+                            break;
+                        case "ScheduleDifference":
+                            MyNotification.ScheduleDifference(this, VM, false, false);
+                            break;
+                        case "IsLoading":
+                            Helpers.IfIsLoading(VM, this);
+                            break;
+                        case "EventDetailList":
+                            // The rows are rebuilt after each action on the event.
+                            RunOnUiThread(() =>
+                            {
+                                SetHeaderColor();
+                                dataSource = new EventDetailDataSource(this.LayoutInflater, VM.EventDetailList.ToArray());
+                                EventDetailList.Adapter = dataSource;
+                            });
+                            break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Insightful.Report(ex);
+            }
+        }
+
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
             try
@@ -160,6 +213,114 @@ namespace galbevan.mobile3.android
         #endregion
 
         #region Controls
+
+        /// <summary>
+        /// A tap passes the halted-signal check first; a long press copies the address.
+        /// </summary>
+        public void ControlsHandler(object sender, EventArgs args)
+        {
+            try
+            {
+                SharedEventDetailView.ControlsHandler(sender, args, ServiceStopStart, ListItemClickHandler, RunOnUiThread, this.ShowMessage4);
+            }
+            catch (Exception ex)
+            {
+                Insightful.Report(ex);
+            }
+        }
+
+        public void ControlsHandlerLongClick(object sender, EventArgs args)
+        {
+            try
+            {
+                SharedEventDetailView.ControlsHandlerLongClick(sender, args, ServiceStopStart, ListItemLongClickHandler, RunOnUiThread, this.ShowMessage4);
+            }
+            catch (Exception ex)
+            {
+                Insightful.Report(ex);
+            }
+        }
+
+        void ServiceStopStart()
+        {
+            Location.AppLocations.ServiceStop(Application.Context);
+            Location.AppLocations.ServiceStart(Application.Context);
+        }
+
+        void ListItemClickHandler(object sent, EventArgs arged)
+        {
+            if (sent is ListView)
+            {
+                var itemArg = (AdapterView.ItemClickEventArgs)arged;
+                var item = dataSource.Items[itemArg.Position];
+                if (!SharedEventDetailView.IsTimekeepingAllowedAction(item, this.ShowMessage2))
+                    return;
+
+                switch (item.ItemAction)
+                {
+                    case EventDetailItem.Action.Arrive:
+                        SharedEventDetailView.Arrive(VM, item, OnArrive, NoCoordinates);
+                        break;
+                    case EventDetailItem.Action.Perform:
+                    case EventDetailItem.Action.AssistantPerform:
+                        VM.EventDetailActionPerform(CloseEventDetailActivity, item);
+                        break;
+                    case EventDetailItem.Action.PassengerAgreement:
+                        SharedEventDetailView.PassengerAgreement(VM, this.ShowMessage4);
+                        break;
+                    case EventDetailItem.Action.DriverAgreement:
+                        SharedEventDetailView.DriverAgreement(VM, this.ShowMessage4);
+                        break;
+                    case EventDetailItem.Action.Sig:
+                        DisplaySignatureActivity(ActionType.PassengerSignature);
+                        break;
+                    case EventDetailItem.Action.DriverSig:
+                        DisplaySignatureActivity(ActionType.DriverSignature);
+                        break;
+                    case EventDetailItem.Action.Odometer:
+                        SharedEventDetailView.WrapOnOdometer((title, onOdometer) =>
+                        {
+                            this.EnterShiftOdometer(odometer => onOdometer(VM, odometer, this.ShowMessage2));
+                        }, VM);
+                        break;
+                    case EventDetailItem.Action.Cancel:
+                        SharedEventDetailView.Cancel(CloseEventDetailActivity, Cancel, VM, item);
+                        break;
+                    case EventDetailItem.Action.MakeNext:
+                        VM.EventDetailActionMakeNext(item);
+                        break;
+                    case EventDetailItem.Action.Address:
+                        this.PerformMap(VM);
+                        break;
+                    case EventDetailItem.Action.HomePhone:
+                    case EventDetailItem.Action.MobilePhone:
+                    case EventDetailItem.Action.PickUpPhone:
+                    case EventDetailItem.Action.DropOffPhone:
+                        this.PerformPhone(item.SubLable);
+                        break;
+                    case EventDetailItem.Action.DispatchMessage:
+                        SharedEventDetailView.DispatchMessage(ShowMessageLog);
+                        break;
+                    // The schedule's shift and break items: the detail closes once the action is
+                    // saved, and finishing the shift goes on to the signature.
+                    case EventDetailItem.Action.BeginShift:
+                        TimekeepingData.TimeKeepingVM.ToggleShift(null, this.EnterShiftOdometer, this.ShowMessage4, CloseEventDetailActivity, AgreeToShiftRecord);
+                        break;
+                    case EventDetailItem.Action.FinishShift:
+                        TimekeepingData.TimeKeepingVM.ToggleShift(null, this.EnterShiftOdometer, this.ShowMessage4, null, AgreeToShiftRecord);
+                        break;
+                    case EventDetailItem.Action.StartBreak:
+                    case EventDetailItem.Action.EndBreak:
+                        TimekeepingData.TimeKeepingVM.ToggleBreak(null, this.ShowMessage4, CloseEventDetailActivity);
+                        break;
+                }
+            }
+        }
+
+        void AgreeToShiftRecord(ActionType type, Action<bool> uponSaveAction, ActionEvent action)
+        {
+            SharedEventDetailView.AgreeToShiftRecord(type, uponSaveAction, this.ShowConfirmEditText, this.DisplaySignatureActivity, action);
+        }
 
         void SetHeaderColor()
         {

@@ -40,6 +40,22 @@ namespace galbevan.mobile3.android
         }
 
 
+        /// <summary>
+        /// The error indicator item opens the troubleshooting screen and shows the poll or database
+        /// error there: the message is queued, so it reaches the screen on display once the view
+        /// has opened.
+        /// </summary>
+        public static void ShowIndicationMessages(Android.App.Activity that, IMenuItem item)
+        {
+            if (item.ItemId == Resource.Id.action_info || item.ItemId == Resource.Id.menu_indicate_disconnect
+                || item.ItemId == Resource.Id.actionIndicateError || item.ItemId == Resource.Id.menu_item_error)
+            {
+                var body = TroubleshootData.IsDbError ? TroubleshootData.DbErrorMessage : TroubleshootData.PollErrorMessage;
+                SharedViews.ShowIndicationMessage(() => that.StartActivity(typeof(TroubleshootActivity)),
+                    (title, message) => new Platform().Invoke(() => (BaseActivity.Current ?? that).ShowMessage2(title, message)), "Error", body);
+            }
+        }
+
         public static void GoHome(Android.App.Activity that, IMenuItem item)
         {
             if (item.ItemId == Resource.Id.homemenu)
@@ -54,7 +70,7 @@ namespace galbevan.mobile3.android
         /// A null callback is replaced by one that only tracks an event, so callers always get a
         /// callable action.
         /// </summary>
-        public static Action<Android.App.Activity> MakeIndicateBogus(Action<Android.App.Activity> indicateError)
+        public static Action<Android.App.Activity> MakeIndicateBogus(this Action<Android.App.Activity> indicateError)
         {
             if (indicateError == null)
             {
@@ -66,7 +82,7 @@ namespace galbevan.mobile3.android
             }
         }
 
-        public static Action<Android.App.Activity> MakeIndicateError(IMenuItem menuItem)
+        public static Action<Android.App.Activity> MakeIndicateError(this IMenuItem menuItem)
         {
             return (that) =>
             {

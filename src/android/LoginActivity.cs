@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -44,6 +45,34 @@ namespace galbevan.mobile3.android
                 base.OnCreate(bundle);
 
                 SetContentView(Resource.Layout.login);
+            }
+            catch (Exception ex)
+            {
+                Insightful.Report(ex);
+            }
+        }
+
+        protected override void OnResume()
+        {
+            try
+            {
+                base.OnResume();
+
+                this.CreateControls();
+                this.RegisterEvents();
+
+                txtVersion.Text = SharedLoginViews.VersionText();
+
+                // A schedule login of today, under three hours old, resumes at the home screen
+                // with the stored login and schedule, and the services start again.
+                if (!SharedLoginViews.IsLoginExpired())
+                {
+                    isAutoLogin = true;
+                    // The shift items that the stored schedule got at its login are added again
+                    // from the current shift state.
+                    LoginVM.DriverSchedule.Events = LoginVM.DriverSchedule.Events.Where(ev => ev.EventType != ScheduleEventType.BeginShift && ev.EventType != ScheduleEventType.FinishShift).ToList();
+                    this.DriverSchedule(LoginVM, Helpers.IsLoading(this));
+                }
             }
             catch (Exception ex)
             {
@@ -190,6 +219,21 @@ namespace galbevan.mobile3.android
         {
             Finish();
             this.StartActivity(Intent);
+        }
+
+        public async void ControlsHandler(object sender, EventArgs args)
+        {
+            try
+            {
+                if (sender == login_btn)
+                {
+                    await SharedLoginViews.Login(PutKeychain(this), Helpers.IsLoading(this), LoginVM, ApplyCredentials, this.ShowMessage2);
+                }
+            }
+            catch (Exception ex)
+            {
+                Insightful.Report(ex);
+            }
         }
 
         public void ControlsHandlerLongClick(object sender, EventArgs args) { }

@@ -168,13 +168,41 @@ namespace galbevan.mobile3.android
         }
 
         /// <summary>
-        /// Any hooked control event switches back to the message list.
+        /// The view and write buttons switch between the list and the editor. Send sends the typed
+        /// text; picking a canned message sends it at once, while the placeholder at position 0 is
+        /// never sent. A sent message clears the editor and shows the updated list.
         /// </summary>
         public async void ControlsHandler(Object sender, EventArgs args)
         {
             try
             {
-                this.ToggleLayout(false);
+                Action clearMessageBox = () =>
+                {
+                    this.txtMessage.Text = string.Empty;
+                    this.dataSource = new MessageLogDataSource((this).LayoutInflater, VM.MessageQueue.ToArray());
+                    this.MessageConvoList.Adapter = this.dataSource;
+                    this.ToggleLayout(false);
+                };
+                if (sender == this.send_message)
+                {
+                    this.ToggleLayout(true);
+                }
+                else if (sender == this.send)
+                {
+                    await SharedMessageViews.Send(this.txtMessage.Text, VM, this.IsDetailMessage, clearMessageBox, this.ShowMessage2);
+                }
+                else if (sender == this.cannedMessageList)
+                {
+                    var position = ((AdapterView.ItemSelectedEventArgs)args).Position;
+                    if (position > 0)
+                    {
+                        await SharedMessageViews.Send(this.messages[position], VM, this.IsDetailMessage, clearMessageBox, this.ShowMessage2);
+                    }
+                }
+                else
+                {
+                    this.ToggleLayout(false);
+                }
             }
             catch (Exception ex)
             {

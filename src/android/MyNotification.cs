@@ -68,5 +68,39 @@ namespace galbevan.mobile3.android
         //Here initiate a notification value second so that it can show each notification when it arrives 
         private  static int notificationId = int.MaxValue;
 
+        /// <summary>
+        /// The in-app notice of a dispatch message: an alert sound and a dialog whose Message Log
+        /// button opens the conversation. On the message log itself only Continue is offered.
+        /// </summary>
+        public static void NotificationMessage(Activity that, shared.ScheduleViewModel VM, bool isAlreadyNavigated = false)
+        {
+            shared.SharedViews.NotificationMessage(action => that.RunOnUiThread(action),
+                () => BaseActivity.IsBackgrounded,
+                () => that.PlaySoundFile(Resource.Raw.alert),
+                () => that.NavigateActivity<MessageLogActivity>("IsAllMessages", true, false),
+                VM,
+                that.ShowMessage4,
+                that.ShowMessage6,
+                isAlreadyNavigated);
+        }
+
+        /// <summary>
+        /// The in-app notice of a schedule change; View Changes opens the list of differences, or
+        /// the schedule when isRedirectToSchedule is set.
+        /// </summary>
+        public static void ScheduleDifference(Activity that, shared.ScheduleViewModel VM, bool isAlreadyNavigated = false, bool isRedirectToSchedule = false)
+        {
+            shared.SharedViews.ScheduleDifference(action => that.RunOnUiThread(action),
+                () => BaseActivity.IsBackgrounded,
+                () => that.PlaySoundFile(Resource.Raw.alert),
+                () => that.NavigateActivity<ScheduleDifferencesActivity>(true),
+                () => that.NavigateActivity<ScheduleListActivity>(true),
+                that.ShowMessage2,
+                that.ShowMessage4,
+                that.ShowMessage6,
+                isAlreadyNavigated,
+                isRedirectToSchedule);
+        }
+
     }
 }

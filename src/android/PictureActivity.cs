@@ -268,6 +268,31 @@ namespace galbevan.mobile3.android
             }
             catch (Exception ex) { Insightful.Report(ex); }
         }
+        /// <summary>
+        /// Implements the <see cref="IHandlers"/> interface: the add buttons take a driver or a
+        /// vehicle picture, save uploads the one shown.
+        /// </summary>
+        public async void ControlsHandler(object sender, EventArgs args)
+        {
+            try
+            {
+                if (sender == addDriverPicture)
+                {
+                    activityType = PictureType.Driver;
+                    CapturePhoto();
+                }
+                else if (sender == addVehiclePicture)
+                {
+                    activityType = PictureType.Vehicle;
+                    CapturePhoto();
+                }
+                else if (sender == savePicture)
+                {
+                    await SharedPictureView.Upload(imageString, activityType, VM, this.ShowMessage2, ResetImage);
+                }
+            }
+            catch (Exception ex) { Insightful.Report(ex); }
+        }
         // Implements the IHandlers long click handler
         public void ControlsHandlerLongClick(object sender, EventArgs args)
         {

@@ -92,6 +92,15 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f0d0003
 			public const int login_destination_array_ids = 2131558403;
 			
+			// aapt resource value: 0x7f0d0004
+			public const int login_options = 2131558404;
+			
+			// aapt resource value: 0x7f0d0006
+			public const int login_options_source = 2131558406;
+			
+			// aapt resource value: 0x7f0d0005
+			public const int login_options_with_vehicle_inspection = 2131558405;
+			
 			static Array() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -632,6 +641,9 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f09001d
 			public const int accent = 2131296285;
 			
+			// aapt resource value: 0x7f090024
+			public const int androidTheme = 2131296292;
+			
 			// aapt resource value: 0x7f09000c
 			public const int common_action_bar_splitter = 2131296268;
 			
@@ -1105,6 +1117,9 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f02005c
 			public const int cancel = 2130837596;
 			
+			// aapt resource value: 0x7f0200a7
+			public const int cancel_button = 2130837671;
+			
 			// aapt resource value: 0x7f02005d
 			public const int cancel_icon = 2130837597;
 			
@@ -1186,6 +1201,9 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f020077
 			public const int common_signin_btn_text_pressed_light = 2130837623;
 			
+			// aapt resource value: 0x7f0200a8
+			public const int dispatchmessage = 2130837672;
+			
 			// aapt resource value: 0x7f020078
 			public const int home = 2130837624;
 			
@@ -1216,6 +1234,9 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f020081
 			public const int ic_plusone_tall_off_client = 2130837633;
 			
+			// aapt resource value: 0x7f0200a9
+			public const int ic_stat_name = 2130837673;
+			
 			// aapt resource value: 0x7f020082
 			public const int ic_successstatus = 2130837634;
 			
@@ -1227,6 +1248,12 @@ namespace galbevan.mobile3.android {
 			
 			// aapt resource value: 0x7f020085
 			public const int galbevan_mobile_logo = 2130837637;
+			
+			// aapt resource value: 0x7f0200aa
+			public const int make_next = 2130837674;
+			
+			// aapt resource value: 0x7f0200ab
+			public const int map = 2130837675;
 			
 			// aapt resource value: 0x7f020086
 			public const int mr_ic_audio_vol = 2130837638;
@@ -1285,11 +1312,17 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f020098
 			public const int o2 = 2130837656;
 			
+			// aapt resource value: 0x7f0200ac
+			public const int oxygen = 2130837676;
+			
 			// aapt resource value: 0x7f020099
 			public const int pencil = 2130837657;
 			
 			// aapt resource value: 0x7f02009a
 			public const int phone = 2130837658;
+			
+			// aapt resource value: 0x7f0200a5
+			public const int Phone = 2130837669;
 			
 			// aapt resource value: 0x7f02009b
 			public const int powered_by_google_dark = 2130837659;
@@ -1309,8 +1342,14 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f0200a0
 			public const int search = 2130837664;
 			
+			// aapt resource value: 0x7f0200ad
+			public const int signature = 2130837677;
+			
 			// aapt resource value: 0x7f0200a1
 			public const int sms = 2130837665;
+			
+			// aapt resource value: 0x7f0200a6
+			public const int SMS = 2130837670;
 			
 			// aapt resource value: 0x7f0200a2
 			public const int splash = 2130837666;
@@ -1330,6 +1369,12 @@ namespace galbevan.mobile3.android {
 		}
 		
 		public class Id {
+			
+			// aapt resource value: 0x7f0c00d1
+			public const int action_info = 2131493073;
+			
+			// aapt resource value: 0x7f0c00d6
+			public const int actionIndicateError = 2131493078;
 			
 			// aapt resource value: 0x7f0c0054
 			public const int CalendarControl = 2131492948;
@@ -1351,6 +1396,27 @@ namespace galbevan.mobile3.android {
 			
 			// aapt resource value: 0x7f0c0062
 			public const int EventState = 2131492962;
+			
+			// aapt resource value: 0x7f0c00ca
+			public const int headerTextView = 2131493066;
+			
+			// aapt resource value: 0x7f0c00d2
+			public const int homemenu = 2131493074;
+			
+			// aapt resource value: 0x7f0c00d0
+			public const int imageView1 = 2131493072;
+			
+			// aapt resource value: 0x7f0c00cc
+			public const int imageView_AgencyLogo = 2131493068;
+			
+			// aapt resource value: 0x7f0c00c4
+			public const int loginSpinner = 2131493060;
+			
+			// aapt resource value: 0x7f0c00d4
+			public const int menu_indicate_disconnect = 2131493076;
+			
+			// aapt resource value: 0x7f0c00d5
+			public const int menu_item_error = 2131493077;
 			
 			// aapt resource value: 0x7f0c0089
 			public const int MessageConvoList = 2131493001;
@@ -1652,6 +1718,12 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f0c008c
 			public const int media_route_volume_slider = 2131493004;
 			
+			// aapt resource value: 0x7f0c00cd
+			public const int messages_editor = 2131493069;
+			
+			// aapt resource value: 0x7f0c00ce
+			public const int messages_scrollview = 2131493070;
+			
 			// aapt resource value: 0x7f0c0018
 			public const int middle = 2131492888;
 			
@@ -1736,6 +1808,9 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f0c00bf
 			public const int run_info = 2131493055;
 			
+			// aapt resource value: 0x7f0c00c5
+			public const int runLayout = 2131493061;
+			
 			// aapt resource value: 0x7f0c0020
 			public const int sandbox = 2131492896;
 			
@@ -1750,6 +1825,9 @@ namespace galbevan.mobile3.android {
 			
 			// aapt resource value: 0x7f0c0051
 			public const int scheduleChanges = 2131492945;
+			
+			// aapt resource value: 0x7f0c00d3
+			public const int scheduleDiffMenu = 2131493075;
 			
 			// aapt resource value: 0x7f0c00a2
 			public const int scheduleLogin_btn = 2131493026;
@@ -1832,6 +1910,9 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f0c0021
 			public const int strict_sandbox = 2131492897;
 			
+			// aapt resource value: 0x7f0c00cb
+			public const int subHeaderTextView = 2131493067;
+			
 			// aapt resource value: 0x7f0c004b
 			public const int submit_area = 2131492939;
 			
@@ -1859,6 +1940,15 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f0c0032
 			public const int top_action_bar = 2131492914;
 			
+			// aapt resource value: 0x7f0c00c9
+			public const int tvRun = 2131493065;
+			
+			// aapt resource value: 0x7f0c00c7
+			public const int tvUserName = 2131493063;
+			
+			// aapt resource value: 0x7f0c00c8
+			public const int tvVehicle = 2131493064;
+			
 			// aapt resource value: 0x7f0c005f
 			public const int txtAddress = 2131492959;
 			
@@ -1870,6 +1960,9 @@ namespace galbevan.mobile3.android {
 			
 			// aapt resource value: 0x7f0c0084
 			public const int txtMessage = 2131492996;
+			
+			// aapt resource value: 0x7f0c00cf
+			public const int txtMsgTime = 2131493071;
 			
 			// aapt resource value: 0x7f0c005d
 			public const int txtScheduleTime = 2131492957;
@@ -1897,6 +1990,9 @@ namespace galbevan.mobile3.android {
 			
 			// aapt resource value: 0x7f0c00a1
 			public const int vehicleLabel = 2131493025;
+			
+			// aapt resource value: 0x7f0c00c6
+			public const int vehicleLayout = 2131493062;
 			
 			// aapt resource value: 0x7f0c00ac
 			public const int version = 2131493036;
@@ -2047,14 +2143,29 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f030021
 			public const int Event_Item1 = 2130903073;
 			
+			// aapt resource value: 0x7f03004f
+			public const int EventDetail = 2130903119;
+			
+			// aapt resource value: 0x7f03003e
+			public const int EventDetailImageItem = 2130903102;
+			
+			// aapt resource value: 0x7f03003f
+			public const int EventDetailTextItem = 2130903103;
+			
 			// aapt resource value: 0x7f030022
 			public const int EventDetailView = 2130903074;
+			
+			// aapt resource value: 0x7f030040
+			public const int HomeScreen = 2130903104;
 			
 			// aapt resource value: 0x7f030023
 			public const int HomeView = 2130903075;
 			
 			// aapt resource value: 0x7f030024
 			public const int ImageCropping = 2130903076;
+			
+			// aapt resource value: 0x7f030041
+			public const int ListItemForEventListView = 2130903105;
 			
 			// aapt resource value: 0x7f030025
 			public const int loading = 2130903077;
@@ -2065,11 +2176,23 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f030027
 			public const int loadingprogress = 2130903079;
 			
+			// aapt resource value: 0x7f030049
+			public const int login = 2130903113;
+			
 			// aapt resource value: 0x7f030028
 			public const int LoginView = 2130903080;
 			
 			// aapt resource value: 0x7f030029
 			public const int Main = 2130903081;
+			
+			// aapt resource value: 0x7f030042
+			public const int MessageLog = 2130903106;
+			
+			// aapt resource value: 0x7f030043
+			public const int MessageLogItem = 2130903107;
+			
+			// aapt resource value: 0x7f030044
+			public const int MessageLogItemOutgoing = 2130903108;
 			
 			// aapt resource value: 0x7f03002a
 			public const int MessageView = 2130903082;
@@ -2083,11 +2206,20 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f03002d
 			public const int mr_media_route_list_item = 2130903085;
 			
+			// aapt resource value: 0x7f03004a
+			public const int phone_list_cell = 2130903114;
+			
+			// aapt resource value: 0x7f03004b
+			public const int phone_list_view = 2130903115;
+			
 			// aapt resource value: 0x7f03002e
 			public const int Phone_NumberItem = 2130903086;
 			
 			// aapt resource value: 0x7f03002f
 			public const int PhoneNumberView = 2130903087;
+			
+			// aapt resource value: 0x7f030045
+			public const int Picture = 2130903109;
 			
 			// aapt resource value: 0x7f030030
 			public const int PictureView = 2130903088;
@@ -2095,11 +2227,23 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f030031
 			public const int Received_Message_Item = 2130903089;
 			
+			// aapt resource value: 0x7f03004d
+			public const int schedule_difference_list_cell = 2130903117;
+			
+			// aapt resource value: 0x7f03004e
+			public const int schedule_difference_list_view = 2130903118;
+			
 			// aapt resource value: 0x7f030032
 			public const int scheduleChangeItem = 2130903090;
 			
 			// aapt resource value: 0x7f030033
 			public const int ScheduleDifferencesView = 2130903091;
+			
+			// aapt resource value: 0x7f030046
+			public const int ScheduleList = 2130903110;
+			
+			// aapt resource value: 0x7f03004c
+			public const int scheduleLogin = 2130903116;
 			
 			// aapt resource value: 0x7f030034
 			public const int ScheduleLoginView = 2130903092;
@@ -2116,14 +2260,23 @@ namespace galbevan.mobile3.android {
 			// aapt resource value: 0x7f030038
 			public const int spashScreen = 2130903096;
 			
+			// aapt resource value: 0x7f030047
+			public const int SplashScreen = 2130903111;
+			
 			// aapt resource value: 0x7f030039
 			public const int support_simple_spinner_dropdown_item = 2130903097;
+			
+			// aapt resource value: 0x7f030050
+			public const int Timekeeping = 2130903120;
 			
 			// aapt resource value: 0x7f03003a
 			public const int Timekeeping_Event = 2130903098;
 			
 			// aapt resource value: 0x7f03003b
 			public const int TimekeepingView = 2130903099;
+			
+			// aapt resource value: 0x7f030048
+			public const int Troubleshoot = 2130903112;
 			
 			// aapt resource value: 0x7f03003c
 			public const int TroubleshootView = 2130903100;
@@ -2136,6 +2289,42 @@ namespace galbevan.mobile3.android {
 			}
 			
 			private Layout() {
+			}
+		}
+		
+		public class Menu : MenuOwn {
+			
+			// aapt resource value: 0x7f0e0000
+			public const int actionbarmenu = 2131623936;
+			
+			// aapt resource value: 0x7f0e0001
+			public const int event_change_menu = 2131623937;
+			
+			// aapt resource value: 0x7f0e0002
+			public const int generic_menu = 2131623938;
+			
+			// aapt resource value: 0x7f0e0003
+			public const int homemenu = 2131623939;
+			
+			// aapt resource value: 0x7f0e0005
+			public const int topmenu = 2131623941;
+			
+			static Menu() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Menu() {
+			}
+		}
+		
+		// The menu resource named "Menu": C# forbids a member named like its enclosing class,
+		// so Resource.Menu.Menu reaches it through this base class.
+		public class MenuOwn {
+			
+			// aapt resource value: 0x7f0e0004
+			public const int Menu = 2131623940;
+			
+			protected MenuOwn() {
 			}
 		}
 		

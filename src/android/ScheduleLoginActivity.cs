@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -208,8 +209,12 @@ namespace galbevan.mobile3.android
                         #endregion
                         #region
                         case "inspect_vehicle":
+                            SharedLoginViews.InspectionLogin(OpenInspectionApp, LoginVM, Helpers.IsLoading(this), vehicle.Text, run.Text, this.ShowMessage2);
                             break;
                             #endregion
+                        case "future_schedule":
+                            SharedLoginViews.UpdateBeforeFutureSchedule(LoginVM, run.Text, vehicle.Text, this.ShowMessage2, ShowDatePicker);
+                            break;
                     }
                 }
             }
@@ -223,9 +228,40 @@ namespace galbevan.mobile3.android
         {
             var frag = DatePickerFragment.NewInstance(delegate (DateTime time)
             {
+                // The future schedule opens the home screen without starting the services.
+                SharedCalendarView.ApproveDate(_isAlreadyLoggedIn, Helpers.IsLoading(this), LoginVM, (vm, isLoading) =>
+                    SharedCalendarView.DriverSchedule(vm, () =>
+                    {
+                        isLoading(false);
+                        StartActivity(typeof(HomeActivity));
+                        Finish();
+                    }), time, () => AppData.IsConnected, this.ShowMessage2);
             });
 
             frag.Show(FragmentManager, DatePickerFragment.TAG);
+        }
+
+        /// <summary>
+        /// Runs today's schedule for the run and vehicle on this screen. True when the request
+        /// could go out, that is when the device is connected.
+        /// </summary>
+        Task<bool> DoLoginToScheduleActivity(string destination, EventArgs args, string routeTitle)
+        {
+            SharedLoginViews.TodaysSchedule(_isAlreadyLoggedIn, Helpers.IsLoading(this), (vm, isLoading) => this.DriverSchedule(vm, isLoading), false, LoginVM, vehicle.Text, run.Text, this.ShowMessage2);
+            return Task.FromResult(AppData.IsConnected);
+        }
+
+        /// <summary>
+        /// Opens the inspection app as the home screen does: its launch intent, else its store
+        /// page.
+        /// </summary>
+        void OpenInspectionApp()
+        {
+            string appPackage = "galbevan.mobile3.medicheck";
+            if (!HomeActivity.OpenApp(this, appPackage))
+            {
+                StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("market://details?id=" + appPackage)));
+            }
         }
 
         public void ControlsHandlerLongClick(object sender, EventArgs args) { }

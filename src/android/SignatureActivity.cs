@@ -173,6 +173,28 @@ namespace galbevan.mobile3.android
 		}
 
 		/// <summary>
+		/// The save item hands the pad to the shared save, which calls DoSave unless it is blank.
+		/// </summary>
+		public override bool OnOptionsItemSelected(IMenuItem item)
+		{
+			try
+			{
+				if (item.ItemId == Resource.Id.save)
+				{
+					SaveAction(VM, isBlank, DoSave, this.ShowMessage2);
+				}
+				Helpers.OnOptionsItemSelected(this, item, null);
+				return true;
+			}
+			catch (Exception ex)
+			{
+
+				Insightful.Report(ex);
+			}
+			return false;
+		}
+
+		/// <summary>
 		/// Back is swallowed so the driver cannot leave without completing the signature flow.
 		/// </summary>
 		public override void OnBackPressed()

@@ -5,7 +5,8 @@ namespace galbevan.mobile3.shared
     public class EventDetailItem
     {
         /// <summary>
-        /// Each member names what tapping a detail row does in the event screen.
+        /// Each member names what tapping a detail row does in the event screen; None marks a row
+        /// that only shows information.
         /// </summary>
         public enum Action
         {
@@ -31,7 +32,8 @@ namespace galbevan.mobile3.shared
             AssistantPerform,
             BeginShift,
             FinishShift,
-            PassengerAgreement
+            PassengerAgreement,
+            None
         }
 
         /// <summary>

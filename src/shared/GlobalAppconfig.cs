@@ -83,6 +83,10 @@ namespace galbevan.mobile3.shared
                 Insightful.Report(ex);
             }
         }
+        public void Post(string eventId)
+        {
+            Post(eventId, null, null);
+        }
         public void Register(DSoft.Messaging.MessageBusEventHandler eventHandler)
         {
             if (mInstance == null)

@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Database;
-using Android.Database.Sqlite;
 using SQLite;
 using galbevan.mobile3.android;
 using System;

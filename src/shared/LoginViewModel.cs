@@ -401,6 +401,24 @@ namespace galbevan.mobile3.shared
         public bool IsAlreadyLoggedIn { get; internal set; }
 
         /// <summary>
+        /// Short name of the dispatch site, looked up in AppData.SiteRepo.
+        /// </summary>
+        public string Site { get; set; }
+
+        /// <summary>
+        /// The run as typed on the schedule-login screen.
+        /// </summary>
+        public string RunNumber { get; set; }
+
+        /// <summary>
+        /// The run number as shown to the driver, e.g. "12" in "12 Route".
+        /// </summary>
+        public string New_String()
+        {
+            return RunNumber;
+        }
+
+        /// <summary>
         /// Needs LoginObject from an earlier login. The vehicle argument replaces VehicleInput, and
         /// no run or date is sent.
         /// </summary>

@@ -108,6 +108,21 @@ namespace galbevan.mobile3.shared
             Ids = null;
             LoginSchedule = null;
         }
+
+        /// <summary>
+        /// Takes the employee, client and token of a successful login into Ids and returns this
+        /// message, which then serves as the login object.
+        /// </summary>
+        public LoginMessage PopulateFromLoginResponse(LoginResponse response)
+        {
+            Ids = new LoginIds
+            {
+                AuthToken = response.AuthToken,
+                EmployeeId = response.EmployeeId,
+                SVClientId = response.SVClientId
+            };
+            return this;
+        }
     }
 
     public class LoginIds

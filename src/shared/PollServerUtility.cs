@@ -184,9 +184,9 @@ namespace galbevan.mobile3.shared
 				var point1 = geometrics.ToWorld(CoordinateUtility.CurrentPosition.Latitude, CoordinateUtility.CurrentPosition.Longitude);
 				var point2 = geometrics.ToWorld(evnt.Latitude, evnt.Longitude);
 				var wlCircle = new WorldLine(point1, point2);
-				// Converts meters to miles. The factor used is 0.00621371; 1000 m gives about
-				// 6.21.
-				var distanceInMiles = wlCircle.DistanceInMeters() * 0.00621371;
+				// Converts meters to miles. The factor used is 0.000621371; 1000 m gives about
+				// 0.621.
+				var distanceInMiles = wlCircle.DistanceInMeters() * 0.000621371;
 
 				return AppData.ScheduleVM.GetProximityValidatiy(distanceInMiles);
 			}

@@ -1,9 +1,7 @@
 using System;
 using System.Net.Http;
-using DSoft.UtilityClasses;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using DSoft.Core;
 
 namespace galbevan.mobile3.shared
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System;
 using System.Linq;
+using Science.Robie;
 
 namespace galbevan.mobile3.shared
 {

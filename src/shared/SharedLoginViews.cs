@@ -152,11 +152,11 @@ namespace galbevan.mobile3.shared
 			const string appVersion = "5.0.10a";
 			// Suffix chosen by exact match against the build's base URL; any other value shows the
 			// bare version.
-			if (GulpReplaced.BaseServiceUrl == "https://dev-api.example/MediDrive5/{0}")
+			if (GulpReplaced.BaseServiceUrl == GulpReplaced.DEV_ENDPOINT)
 			{
 				return appVersion + " DEV";
 			}
-			if (GulpReplaced.BaseServiceUrl == "https://test-api.example/MediDrive5/{0}")
+			if (GulpReplaced.BaseServiceUrl == GulpReplaced.TEST_ENDPOINT)
 			{
 				return appVersion + " TEST";
 			}
@@ -258,7 +258,7 @@ namespace galbevan.mobile3.shared
 				// Inputs are set before ScheduleCommand, which receives this VM.
 				VM.RunInput = run;
 				VM.VehicleInput = vehicle;
-				VM.ScheduleCommand(isLogBackIn, showMessage, isLoading, VM, driverSchedule, isAssistantLogin);
+				VM.ScheduleCommand(isLogBackIn, showMessage, isLoading, VM, driverSchedule, isAssistantLogin, false);
 			}
 			else
 			{

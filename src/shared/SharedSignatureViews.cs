@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using NotificationType = DSoft.Messaging.UserMessages.NotificationType;
 
 namespace galbevan.mobile3.shared
 {
@@ -38,7 +37,7 @@ namespace galbevan.mobile3.shared
       {
         // Polling and the background handler are torn down only after the server accepted the
         // logout, so a failed attempt keeps the session running.
-        DSoft.Core.MessageBus.Default.Clear("MessageBusPollServer");
+        MessageBus.Default.Clear("MessageBusPollServer");
         PollServerUtility.BackgroundNotification -= backgroundNotification;
 
         // Disposed before ClearAppData so the schedule view model is released before app state is
@@ -56,7 +55,7 @@ namespace galbevan.mobile3.shared
         isLoading(false);
         // Posted last, after the loading indicator is cleared, so listeners see a logged-out
         // state.
-        DSoft.Core.MessageBus.Default.Post("BeforeLogIn");
+        MessageBus.Default.Post("BeforeLogIn");
       }
       else
       {

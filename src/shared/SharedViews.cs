@@ -60,11 +60,12 @@ namespace galbevan.mobile3.shared
     }
 
     /// <summary>
-    /// showView is accepted but never called; only the message is shown.
+    /// Shows the message, then opens the view that explains it.
     /// </summary>
     public static void ShowIndicationMessage(Action showView, Action<string, string> showMessage, string title, string body)
     {
       showMessage(title, body);
+      showView();
     }
 
     public static void IndicateError(Action onBad, Action onGood)
@@ -78,7 +79,7 @@ namespace galbevan.mobile3.shared
       onGood();
     }
 
-    public static void IfIsLoading(BaseViewModel VM, Action isLoading, Action isNotLoading)
+    public static void IfIsLoading(this BaseViewModel VM, Action isLoading, Action isNotLoading)
     {
       if(VM.IsLoading)
       {

@@ -7,7 +7,7 @@ namespace galbevan.mobile3.shared.tests
     public class TestServiceCalls
     {
         private readonly RestService _service;
-        private const string _baseUrl = "https://sp1.service.example/autotest/{0}";
+        private static readonly string _baseUrl = Environment.GetEnvironmentVariable("MEDIDRIVE_AUTOTEST_URL") ?? "http://127.0.0.1:5080/autotest/{0}";
         private delegate void creator<Response>(bool isSuccess, string message);
 
         /// <summary>
