@@ -16,7 +16,6 @@ using Android.Widget;
 using galbevan.mobile3.shared;
 using Newtonsoft.Json.Serialization;
 using Java.Util;
-using galbevan.mobile3.shared.Services;
 using Microsoft.AppCenter.Crashes;
 using galbevan.mobile3.android.Location;
 

@@ -83,11 +83,13 @@ namespace galbevan.mobile3.android
             {
                 SharedHomeView.OnLogoutOdometer(odometer, this.ShowMessage2, () =>
                 {
+                    // Its own action, so the signature is not taken for the selected event's.
+                    var logoutSignature = ScheduleViewModel.PopulateActionEventCoordinates(new ActionEvent { Type = ActionType.DriverSignature, MessageDateTime = DateTime.UtcNow.Ticks });
                     this.DisplaySignatureActivity(ActionType.DriverSignature, isSuccess =>
                     {
                         if (isSuccess)
                             Logout(false);
-                    }, null, null, null);
+                    }, null, null, logoutSignature);
                 });
             });
         }

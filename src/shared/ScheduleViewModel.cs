@@ -238,7 +238,7 @@ namespace galbevan.mobile3.shared
                 };
 
                 info("Event", e.EventName);
-                info("Passenger", e.CustomerName);
+                info("Passenger", e.CustomerName != e.EventName ? e.CustomerName : null);
                 info("Scheduled", e.SchTime);
                 info("Estimated", e.EstTime);
                 info("Arrived", e.ArriveDateTime);
@@ -258,7 +258,9 @@ namespace galbevan.mobile3.shared
                 if (isTrip)
                     add(EventDetailItem.Action.Address, EventDetailItem.IconType.Map, ToMapAddress(), null);
 
-                phone(EventDetailItem.Action.MobilePhone, "Phone", e.Phone);
+                // The general number only when it is none of the named ones.
+                if (!new[] { e.HomePhone, e.MobilePhone, e.PickUpPhone, e.DropOffPhone }.Contains(e.Phone))
+                    phone(EventDetailItem.Action.MobilePhone, "Phone", e.Phone);
                 phone(EventDetailItem.Action.HomePhone, "Home Phone", e.HomePhone);
                 phone(EventDetailItem.Action.MobilePhone, "Mobile Phone", e.MobilePhone);
                 phone(EventDetailItem.Action.PickUpPhone, "Pickup Phone", e.PickUpPhone);
@@ -312,6 +314,9 @@ namespace galbevan.mobile3.shared
                     add(EventDetailItem.Action.DispatchMessage, EventDetailItem.IconType.DispatchMessage, "Dispatch Message", null);
             }
             EventDetailList = items;
+            // The rows follow every change to the event (arrival, odometer, agreements,
+            // signatures), so this is where those changes are stored for a restart.
+            AppData.PersistLoginViewModel();
         }
 
         #endregion
@@ -355,7 +360,6 @@ namespace galbevan.mobile3.shared
 
             // The same text PollServer writes for an arrival.
             SelectedEvent.ArriveDateTime = new DateTime(action.MessageDateTime, DateTimeKind.Utc).ToString();
-            AppData.PersistLoginViewModel();
             UpdateEventDetailList();
             return true;
         }
@@ -439,7 +443,6 @@ namespace galbevan.mobile3.shared
                         SelectedEvent.SignatureCaptured = true;
                     else if (actionType == ActionType.DriverSignature)
                         SelectedEvent.DriverSigCaptured = true;
-                    AppData.PersistLoginViewModel();
                     UpdateEventDetailList();
                 }
                 return true;

@@ -13,14 +13,14 @@ using Android.Widget;
 
 namespace Android.App
 {
-	public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
-	public enum StartCommandResult { StickyCompatibility = 0, Sticky = 1, NotSticky = 2, RedeliverIntent = 3 }
+	public enum Result { Canceled = 0, Ok = -1 }
+	public enum StartCommandResult { Sticky = 1 }
 	[Flags] public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
-	[Flags] public enum PendingIntentFlags { OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x08000000, Immutable = 0x04000000 }
+	[Flags] public enum PendingIntentFlags { UpdateCurrent = 0x08000000 }
 
 	public class Application : Context
 	{
-		public Application() { }
+		internal Application() { }
 		public Application(IntPtr javaReference, JniHandleOwnership transfer) { }
 
 		/// <summary>The running app's Application object.</summary>
@@ -33,38 +33,28 @@ namespace Android.App
 	{
 		internal ActivityRecord Record;
 		internal ViewGroup Content;
-		internal Menu OptionsMenu;
+		internal Android.Views.Menu OptionsMenu;
 		internal readonly List<Dialog> Dialogs = new List<Dialog>();
-		internal Result ResultCode = Result.Canceled;
-		internal Intent ResultData;
+		internal bool IsDestroyed;
 		ActionBar actionBar;
 		FragmentManager fragmentManager;
 
 		public Intent Intent { get; set; }
 		public bool IsFinishing { get; internal set; }
-		public bool IsDestroyed { get; internal set; }
 		public string Title { get; set; }
-		public Application Application => (Application)Application.Context;
-		public ActionBar ActionBar => actionBar ??= new ActionBar(this);
+		public ActionBar ActionBar => actionBar ??= new ActionBar();
 		public FragmentManager FragmentManager => fragmentManager ??= new FragmentManager(this);
 		public LayoutInflater LayoutInflater => new LayoutInflater(this);
-		public MenuInflater MenuInflater => new MenuInflater(this);
+		public MenuInflater MenuInflater => new MenuInflater();
 
 		protected internal virtual void OnCreate(Bundle savedInstanceState) { }
-		protected internal virtual void OnStart() { }
-		protected internal virtual void OnRestart() { }
 		protected internal virtual void OnResume() { }
 		protected internal virtual void OnPause() { }
-		protected internal virtual void OnStop() { }
 		protected internal virtual void OnDestroy() { }
-		protected internal virtual void OnNewIntent(Intent intent) { }
 		protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 		public virtual void OnBackPressed() => Finish();
 		public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
-		public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
-
-		public void InvalidateOptionsMenu() => Host.RunOnUi(() => Host.CreateOptionsMenu(this));
 
 		public void SetContentView(int layoutResID)
 		{
@@ -72,16 +62,9 @@ namespace Android.App
 			Content.AddView(LayoutInflater.Inflate(layoutResID, null));
 		}
 
-		public void SetContentView(View view)
-		{
-			Content = new ContentFrame(this);
-			Content.AddView(view);
-		}
-
 		public void AddContentView(View view, ViewGroup.LayoutParams @params)
 		{
 			Content ??= new ContentFrame(this);
-			view.LayoutParameters = @params;
 			Content.AddView(view);
 		}
 
@@ -97,9 +80,6 @@ namespace Android.App
 
 		public void Finish() => Host.Finish(this);
 		public void StartActivityForResult(Intent intent, int requestCode) => Host.StartActivity(this, intent, requestCode);
-		public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
-		public void SetResult(Result resultCode) { ResultCode = resultCode; }
-		public void SetResult(Result resultCode, Intent data) { ResultCode = resultCode; ResultData = data; }
 	}
 
 	/// <summary>The window's root view that holds an activity's content.</summary>
@@ -111,26 +91,16 @@ namespace Android.App
 
 	public abstract class Service : Context
 	{
-		public virtual void OnCreate() { }
 		public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
 		public abstract IBinder OnBind(Intent intent);
-		public virtual bool OnUnbind(Intent intent) => false;
-		public virtual void OnDestroy() { }
+		/// <summary>Called when the user swipes the app away; the device has no command for that.</summary>
 		public virtual void OnTaskRemoved(Intent rootIntent) { }
-		public void StopSelf() => Host.StopService(new Intent(this, GetType()));
 	}
 
 	public class ActionBar : Java.Lang.Object
 	{
-		internal ActionBar(Activity owner) { this.owner = owner; }
-		readonly Activity owner;
 		internal Drawable Background;
-		public string Title { get => owner.Title; set => owner.Title = value; }
-		public bool IsShowing { get; private set; } = true;
-		public void Show() => IsShowing = true;
-		public void Hide() => IsShowing = false;
 		public void SetBackgroundDrawable(Drawable d) { Background = d; }
-		public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { }
 	}
 
 	public class Dialog : Java.Lang.Object
@@ -145,10 +115,9 @@ namespace Android.App
 
 		public void SetTitle(string title) { TitleText = title; }
 		public void SetCancelable(bool flag) { Cancelable = flag; }
-		public void SetCanceledOnTouchOutside(bool cancel) { }
-		public event EventHandler DismissEvent;
 
-		public virtual void Show()
+		/// <summary>Shows the dialog over its activity; as on Android, only from the UI thread.</summary>
+		public void Show()
 		{
 			if (IsShowing) return;
 			if (!UiLoop.IsUiThread) throw new Java.Lang.Exception("Can't create handler inside thread that has not called Looper.prepare()");
@@ -158,16 +127,11 @@ namespace Android.App
 			Owner.Dialogs.Add(this);
 		}
 
-		public void Dismiss()
+		internal void Dismiss()
 		{
-			if (!IsShowing) return;
 			Showing = false;
 			Owner?.Dialogs.Remove(this);
-			DismissEvent?.Invoke(this, EventArgs.Empty);
 		}
-
-		public void Cancel() => Dismiss();
-		public void Hide() => Dismiss();
 	}
 
 	public class DialogClickEventArgs : EventArgs
@@ -180,36 +144,34 @@ namespace Android.App
 	{
 		internal string MessageText;
 		internal View InputView;
+		/// <summary>Buttons by Android's ids: -1 positive, -2 negative, -3 neutral (printed in that order).</summary>
 		internal readonly SortedDictionary<int, (string text, EventHandler<DialogClickEventArgs> handler)> Buttons =
 			new SortedDictionary<int, (string, EventHandler<DialogClickEventArgs>)>(Comparer<int>.Create((a, b) => b.CompareTo(a)));
 		internal string[] Items;
 		internal EventHandler<DialogClickEventArgs> ItemsHandler;
 
-		protected AlertDialog(Context context) : base(context) { }
+		internal AlertDialog(Context context) : base(context) { }
 
 		public void SetMessage(string message) { MessageText = message; }
 		public void SetView(View view) { InputView = view; }
-		/// <summary>Button ids as Android's DialogInterface: -1 positive, -2 negative, -3 neutral.</summary>
-		public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) => Buttons[whichButton] = (text, handler);
-		public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(-1, text, handler);
-		public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(-2, text, handler);
-		public void SetButton3(string text, EventHandler<DialogClickEventArgs> handler) => SetButton(-3, text, handler);
+		public void SetButton(string text, EventHandler<DialogClickEventArgs> handler) => Buttons[-1] = (text, handler);
+		public void SetButton2(string text, EventHandler<DialogClickEventArgs> handler) => Buttons[-2] = (text, handler);
+		public void SetButton3(string text, EventHandler<DialogClickEventArgs> handler) => Buttons[-3] = (text, handler);
 
 		public class Builder : Java.Lang.Object
 		{
 			readonly AlertDialog dialog;
 			public Builder(Context context) { dialog = new AlertDialog(context); }
-			public Context Context => dialog.Context;
 			public Builder SetTitle(string title) { dialog.SetTitle(title); return this; }
-			public Builder SetMessage(string message) { dialog.SetMessage(message); return this; }
 			public Builder SetView(View view) { dialog.SetView(view); return this; }
-			public Builder SetCancelable(bool cancelable) { dialog.SetCancelable(cancelable); return this; }
-			public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(-1, text, handler); return this; }
-			public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(-2, text, handler); return this; }
-			public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(-3, text, handler); return this; }
-			public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { dialog.Items = items; dialog.ItemsHandler = handler; return this; }
-			public Builder SetItems(Java.Lang.ICharSequence[] items, EventHandler<DialogClickEventArgs> handler) =>
-				SetItems(Array.ConvertAll(items, i => i.ToString()), handler);
+			public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton(text, handler); return this; }
+			public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { dialog.SetButton2(text, handler); return this; }
+			public Builder SetItems(Java.Lang.ICharSequence[] items, EventHandler<DialogClickEventArgs> handler)
+			{
+				dialog.Items = Array.ConvertAll(items, i => i.ToString());
+				dialog.ItemsHandler = handler;
+				return this;
+			}
 			public AlertDialog Create() => dialog;
 			public AlertDialog Show() { dialog.Show(); return dialog; }
 		}
@@ -226,35 +188,23 @@ namespace Android.App
 		{
 			DatePicker = new DatePicker(context);
 			DatePicker.UpdateDate(year, month, dayOfMonth);
-			SetButton(-1, "OK", (s, e) => listener?.OnDateSet(DatePicker, DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth));
-			SetButton(-2, "Cancel", (s, e) => { });
+			SetButton("OK", (s, e) => listener.OnDateSet(DatePicker, DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth));
+			SetButton2("Cancel", (s, e) => { });
 		}
 
 		public DatePicker DatePicker { get; }
-		public void UpdateDate(int year, int month, int dayOfMonth) => DatePicker.UpdateDate(year, month, dayOfMonth);
 	}
 
-	public class Fragment : Java.Lang.Object
+	public class DialogFragment : Java.Lang.Object
 	{
-		public Activity Activity { get; internal set; }
-		public FragmentManager FragmentManager => Activity?.FragmentManager;
-		public string Tag { get; internal set; }
-	}
-
-	public class DialogFragment : Fragment
-	{
-		public Dialog Dialog { get; private set; }
+		public Activity Activity { get; private set; }
 		public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity);
 
 		public void Show(FragmentManager manager, string tag)
 		{
 			Activity = manager.Owner;
-			Tag = tag;
-			Dialog = OnCreateDialog(null);
-			Dialog.Show();
+			OnCreateDialog(null).Show();
 		}
-
-		public void Dismiss() => Dialog?.Dismiss();
 	}
 
 	public class FragmentManager : Java.Lang.Object
@@ -268,7 +218,6 @@ namespace Android.App
 		PendingIntent(Intent intent) { Intent = intent; }
 		internal Intent Intent { get; }
 		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
-		public void Send() => Device.Current.StartActivity(Application.Context, Intent, -1);
 	}
 
 	public class Notification : Java.Lang.Object
@@ -292,6 +241,7 @@ namespace Android.App
 		}
 	}
 
+	/// <summary>The status bar: notifications in the order posted; one posted again with the same id replaces it.</summary>
 	public class NotificationManager : Java.Lang.Object
 	{
 		internal readonly List<(int id, Notification n)> Shown = new List<(int, Notification)>();
@@ -306,7 +256,6 @@ namespace Android.App
 			Device.Current.Write("notification: " + notification.Title + ": " + notification.Text + (notification.Sound != null ? " (sound)" : ""));
 		}
 
-		public void Cancel(int id) { lock (Shown) Shown.RemoveAll(x => x.id == id); }
 		public void CancelAll() { lock (Shown) Shown.Clear(); }
 	}
 }

@@ -10,68 +10,35 @@ namespace Android.Graphics
 	public struct Color
 	{
 		readonly uint argb;
-		public Color(int argb) { this.argb = (uint)argb; }
-		public Color(int r, int g, int b, int a = 255) { argb = (uint)(((a & 255) << 24) | ((r & 255) << 16) | ((g & 255) << 8) | (b & 255)); }
+		Color(uint argb) { this.argb = argb; }
 
 		public byte A => (byte)(argb >> 24);
 		public byte R => (byte)(argb >> 16);
 		public byte G => (byte)(argb >> 8);
 		public byte B => (byte)argb;
-		public int ToArgb() => (int)argb;
-		public static implicit operator int(Color c) => c.ToArgb();
-		public static bool operator ==(Color a, Color b) => a.argb == b.argb;
-		public static bool operator !=(Color a, Color b) => a.argb != b.argb;
-		public override bool Equals(object o) => o is Color c && c.argb == argb;
-		public override int GetHashCode() => (int)argb;
 		public override string ToString() => A == 255 ? $"#{R:X2}{G:X2}{B:X2}" : $"#{A:X2}{R:X2}{G:X2}{B:X2}";
 
-		public static Color Argb(int alpha, int red, int green, int blue) => new Color(red, green, blue, alpha);
-		public static Color Rgb(int red, int green, int blue) => new Color(red, green, blue);
+		public static Color Argb(int alpha, int red, int green, int blue) =>
+			new Color((uint)(((alpha & 255) << 24) | ((red & 255) << 16) | ((green & 255) << 8) | (blue & 255)));
 
-		/// <summary>"#RRGGBB", "#AARRGGBB" or a colour name, as android.graphics.Color.parseColor.</summary>
+		/// <summary>"#RRGGBB" or "#AARRGGBB", as android.graphics.Color.parseColor.</summary>
 		public static Color ParseColor(string colorString)
 		{
-			if (colorString.StartsWith("#"))
-			{
-				var v = uint.Parse(colorString.Substring(1), NumberStyles.HexNumber);
-				if (colorString.Length == 7) return new Color((int)(v | 0xFF000000));
-				if (colorString.Length == 9) return new Color((int)v);
-			}
-			else
-				switch (colorString.ToLowerInvariant())
-				{
-					case "black": return Black;
-					case "white": return White;
-					case "red": return Red;
-					case "green": return Green;
-					case "blue": return Blue;
-					case "yellow": return Yellow;
-					case "gray": case "grey": return Gray;
-					case "transparent": return Transparent;
-				}
-			throw new ArgumentException("Unknown color");
+			var v = uint.Parse(colorString.Substring(1), NumberStyles.HexNumber);
+			return colorString.Length == 7 ? new Color(v | 0xFF000000) : colorString.Length == 9 ? new Color(v) : throw new ArgumentException("Unknown color");
 		}
 
-		public static Color Black => new Color(0, 0, 0);
-		public static Color White => new Color(255, 255, 255);
-		public static Color Red => new Color(255, 0, 0);
-		public static Color Green => new Color(0, 255, 0);
-		public static Color Blue => new Color(0, 0, 255);
-		public static Color Yellow => new Color(255, 255, 0);
-		public static Color Gray => new Color(136, 136, 136);
-		public static Color Transparent => new Color(0, 0, 0, 0);
+		public static Color Black => Argb(255, 0, 0, 0);
+		public static Color White => Argb(255, 255, 255, 255);
 	}
 
-	public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
+	public enum TypefaceStyle { Normal = 0, BoldItalic = 3 }
 
 	public sealed class Typeface : Java.Lang.Object
 	{
-		Typeface(string name) { Name = name; }
-		public string Name { get; }
-		public static readonly Typeface Default = new Typeface("sans-serif");
-		public static readonly Typeface SansSerif = new Typeface("sans-serif");
-		public static readonly Typeface Serif = new Typeface("serif");
-		public static readonly Typeface Monospace = new Typeface("monospace");
+		Typeface() { }
+		public static readonly Typeface SansSerif = new Typeface();
+		public static readonly Typeface Serif = new Typeface();
 	}
 
 	/// <summary>An affine transform, as android.graphics.Matrix for the operations the app uses.</summary>
@@ -87,22 +54,20 @@ namespace Android.Graphics
 			return true;
 		}
 
-		public bool PostScale(float sx, float sy)
+		internal void PostScale(double sx, double sy)
 		{
 			(A, B, C, D, E, F) = (A * sx, B * sx, C * sx, D * sy, E * sy, F * sy);
-			return true;
 		}
 	}
 
 	public class Bitmap : Java.Lang.Object
 	{
-		public enum CompressFormat { Jpeg = 0, Png = 1, Webp = 2 }
+		public enum CompressFormat { Png = 1 }
 
 		/// <summary>Pixels as RGBA bytes, row by row.</summary>
 		internal readonly byte[] Pixels;
 		public int Width { get; }
 		public int Height { get; }
-		public bool IsRecycled { get; private set; }
 
 		internal Bitmap(int width, int height, byte[] pixels = null)
 		{
@@ -110,28 +75,17 @@ namespace Android.Graphics
 			Pixels = pixels ?? new byte[width * height * 4];
 		}
 
-		public void Recycle() => IsRecycled = true;
-
-		public int GetPixel(int x, int y)
-		{
-			int i = (y * Width + x) * 4;
-			return Color.Argb(Pixels[i + 3], Pixels[i], Pixels[i + 1], Pixels[i + 2]);
-		}
-
+		/// <summary>Writes the pixels as a PNG (lossless: quality plays no part, as on Android).</summary>
 		public bool Compress(CompressFormat format, int quality, Stream stream)
 		{
-			var writer = new StbImageWriteSharp.ImageWriter();
-			if (format == CompressFormat.Jpeg)
-				writer.WriteJpg(Pixels, Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, quality);
-			else
-				writer.WritePng(Pixels, Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
+			new StbImageWriteSharp.ImageWriter().WritePng(Pixels, Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
 			return true;
 		}
 
 		public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
 		{
 			var m = new Matrix();
-			m.PostScale((float)dstWidth / src.Width, (float)dstHeight / src.Height);
+			m.PostScale((double)dstWidth / src.Width, (double)dstHeight / src.Height);
 			return Transform(src, 0, 0, src.Width, src.Height, m, dstWidth, dstHeight);
 		}
 
@@ -168,36 +122,26 @@ namespace Android.Graphics
 
 	public static class BitmapFactory
 	{
-		public class Options : Java.Lang.Object
-		{
-			public bool InJustDecodeBounds { get; set; }
-			public int InSampleSize { get; set; }
-			public int OutWidth { get; set; }
-			public int OutHeight { get; set; }
-		}
+		public class Options : Java.Lang.Object { }
 
-		public static Bitmap DecodeFile(string pathName) => DecodeFile(pathName, null);
-		public static Bitmap DecodeFile(string pathName, Options opts) => File.Exists(pathName) ? Decode(File.ReadAllBytes(pathName), opts) : null;
-		public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => DecodeByteArray(data, offset, length, null);
+		public static Bitmap DecodeFile(string pathName, Options opts) => File.Exists(pathName) ? Decode(File.ReadAllBytes(pathName)) : null;
 
-		public static Bitmap DecodeByteArray(byte[] data, int offset, int length, Options opts)
+		public static Bitmap DecodeByteArray(byte[] data, int offset, int length)
 		{
 			var bytes = new byte[length];
 			Array.Copy(data, offset, bytes, 0, length);
-			return Decode(bytes, opts);
+			return Decode(bytes);
 		}
 
-		/// <summary>Null when the data is no image, as on Android.</summary>
-		static Bitmap Decode(byte[] data, Options opts)
+		/// <summary>Null when the data is no PNG/JPEG/... image, as on Android.</summary>
+		static Bitmap Decode(byte[] data)
 		{
-			StbImageSharp.ImageResult img;
-			try { img = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+			try
+			{
+				var img = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+				return new Bitmap(img.Width, img.Height, img.Data);
+			}
 			catch (Exception) { return null; }
-			int n = opts != null && opts.InSampleSize > 1 ? opts.InSampleSize : 1;
-			if (opts != null) { opts.OutWidth = img.Width / n; opts.OutHeight = img.Height / n; }
-			if (opts != null && opts.InJustDecodeBounds) return null;
-			var bmp = new Bitmap(img.Width, img.Height, img.Data);
-			return n > 1 ? Bitmap.CreateScaledBitmap(bmp, img.Width / n, img.Height / n, false) : bmp;
 		}
 	}
 }
@@ -209,17 +153,15 @@ namespace Android.Graphics.Drawables
 	public class ColorDrawable : Drawable
 	{
 		public ColorDrawable(Color color) { Color = color; }
-		public Color Color { get; set; }
+		internal Color Color { get; }
 	}
 
-	public class TransitionDrawable : Drawable
-	{
-		public TransitionDrawable(Drawable[] layers) { Layers = layers; }
-		internal Drawable[] Layers { get; }
-	}
+	/// <summary>Named by the app (an alias in MessageLogActivity.cs) and not used.</summary>
+	public class TransitionDrawable : Drawable { }
 }
 
 namespace Android.Graphics.Drawables.Shapes
 {
+	/// <summary>The app imports this namespace and uses nothing in it.</summary>
 	public class RectShape : Java.Lang.Object { }
 }

@@ -6,7 +6,7 @@ namespace Android.Runtime
 {
 	public interface IJavaObject : IDisposable { }
 
-	public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+	public enum JniHandleOwnership { DoNotTransfer = 0 }
 
 	public class RaiseThrowableEventArgs : EventArgs
 	{
@@ -60,56 +60,26 @@ namespace Android.App
 		public string Theme { get; set; }
 		public bool MainLauncher { get; set; }
 		public bool NoHistory { get; set; }
-		public bool Exported { get; set; }
-		public string Name { get; set; }
 		public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
 		public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class ApplicationAttribute : Attribute
-	{
-		public string Label { get; set; }
-		public string Icon { get; set; }
-		public string Theme { get; set; }
-	}
+	public sealed class ApplicationAttribute : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class ServiceAttribute : Attribute
-	{
-		public bool Enabled { get; set; }
-		public bool Exported { get; set; }
-		public string Name { get; set; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class IntentFilterAttribute : Attribute
-	{
-		public IntentFilterAttribute(string[] actions) { Actions = actions; }
-		public string[] Actions { get; }
-		public string[] Categories { get; set; }
-		public string DataScheme { get; set; }
-		public int Priority { get; set; }
-	}
+	public sealed class ServiceAttribute : Attribute { }
 }
 
 namespace Android.Content
 {
 	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class BroadcastReceiverAttribute : Attribute
-	{
-		public bool Enabled { get; set; }
-		public bool Exported { get; set; }
-		public string Name { get; set; }
-	}
+	public sealed class BroadcastReceiverAttribute : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ContentProviderAttribute : Attribute
 	{
 		public ContentProviderAttribute(string[] authorities) { Authorities = authorities; }
 		public string[] Authorities { get; }
-		public bool Exported { get; set; }
-		public bool Enabled { get; set; }
-		public string Name { get; set; }
 	}
 }

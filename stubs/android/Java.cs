@@ -11,25 +11,11 @@ namespace Java.Lang
 	public class Object : IDisposable, IJavaObject
 	{
 		public Object() { }
-		public Object(IntPtr handle, JniHandleOwnership transfer) { Handle = handle; }
-		public IntPtr Handle { get; }
+		public Object(IntPtr handle, JniHandleOwnership transfer) { }
 		public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
 		protected virtual void Dispose(bool disposing) { }
 
 		public static implicit operator Object(string value) => value == null ? null : new String(value);
-		public static implicit operator Object(int value) => new Boxed(value);
-		public static implicit operator Object(long value) => new Boxed(value);
-		public static implicit operator Object(bool value) => new Boxed(value);
-		public static implicit operator Object(double value) => new Boxed(value);
-		public static explicit operator string(Object value) => value?.ToString();
-		public static explicit operator int(Object value) => Convert.ToInt32(((Boxed)value).Value);
-	}
-
-	internal class Boxed : Object
-	{
-		public readonly object Value;
-		public Boxed(object value) { Value = value; }
-		public override string ToString() => Convert.ToString(Value, System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	public sealed class String : Object, ICharSequence
@@ -41,34 +27,27 @@ namespace Java.Lang
 
 	public class Exception : System.Exception
 	{
-		public Exception() { }
 		public Exception(string message) : base(message) { }
 	}
 }
 
 namespace Java.IO
 {
+	/// <summary>Named by the app (an alias in MainApp.cs) and not called.</summary>
 	public class File : Java.Lang.Object
 	{
 		public File(string path) { Path = path; }
-		public File(File parent, string child) : this(System.IO.Path.Combine(parent.Path, child)) { }
 		public string Path { get; }
-		public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-		public string Name => System.IO.Path.GetFileName(Path);
-		public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
-		public bool Mkdirs() { if (Exists()) return false; System.IO.Directory.CreateDirectory(Path); return true; }
 		public override string ToString() => Path;
 	}
 }
 
 namespace Java.Util
 {
+	/// <summary>The app imports Java.Util and calls nothing in it.</summary>
 	public sealed class UUID : Java.Lang.Object
 	{
-		readonly Guid value;
-		UUID(Guid value) { this.value = value; }
-		public static UUID RandomUUID() => new UUID(Guid.NewGuid());
-		public override string ToString() => value.ToString();
+		UUID() { }
 	}
 }
 
@@ -78,7 +57,7 @@ namespace Java.Util.Regex
 	{
 		readonly System.Text.RegularExpressions.Regex regex;
 		Pattern(string pattern) { regex = new System.Text.RegularExpressions.Regex("^(?:" + pattern + ")\\z"); }
-		public static Pattern Compile(string pattern) => new Pattern(pattern);
+		internal static Pattern Compile(string pattern) => new Pattern(pattern);
 		public Matcher Matcher(string input) => new Matcher(regex, input ?? "");
 	}
 

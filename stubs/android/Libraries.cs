@@ -17,24 +17,18 @@ using Android.Widget;
 
 namespace Android.Gms.Common
 {
+	/// <summary>Why a connection failed; the stand-in client always connects.</summary>
 	public class ConnectionResult : Java.Lang.Object
 	{
-		public const int Success = 0;
-		public ConnectionResult(int errorCode) { ErrorCode = errorCode; }
-		public int ErrorCode { get; }
-		public bool IsSuccess => ErrorCode == Success;
+		ConnectionResult() { }
 	}
 
 	public interface IGooglePlayServicesClientConnectionCallbacks : Android.Runtime.IJavaObject
 	{
 		void OnConnected(Bundle connectionHint);
-		void OnDisconnected();
 	}
 
-	public interface IGooglePlayServicesClientOnConnectionFailedListener : Android.Runtime.IJavaObject
-	{
-		void OnConnectionFailed(ConnectionResult result);
-	}
+	public interface IGooglePlayServicesClientOnConnectionFailedListener : Android.Runtime.IJavaObject { }
 }
 
 namespace Android.Gms.Location
@@ -47,14 +41,10 @@ namespace Android.Gms.Location
 	public class LocationRequest : Java.Lang.Object
 	{
 		public const int PriorityHighAccuracy = 100;
-		public const int PriorityBalancedPowerAccuracy = 102;
-		public static LocationRequest Create() => new LocationRequest();
-		public int Priority { get; private set; } = PriorityBalancedPowerAccuracy;
-		public long Interval { get; private set; } = 3600000;
-		public long FastestInterval { get; private set; } = 600000;
-		public LocationRequest SetPriority(int priority) { Priority = priority; return this; }
-		public LocationRequest SetInterval(long millis) { Interval = millis; return this; }
-		public LocationRequest SetFastestInterval(long millis) { FastestInterval = millis; return this; }
+		/// <summary>Fixes come when the device is given one (gps), whatever the request asks.</summary>
+		public LocationRequest SetPriority(int priority) => this;
+		public LocationRequest SetInterval(long millis) => this;
+		public LocationRequest SetFastestInterval(long millis) => this;
 	}
 
 	/// <summary>The fused location client; fixes come from the device's gps command.</summary>
@@ -69,8 +59,7 @@ namespace Android.Gms.Location
 		}
 
 		public bool IsConnected { get; private set; }
-		public bool IsConnecting { get; private set; }
-		public Android.Locations.Location LastLocation => IsConnected ? Device.Current.LastFix : null;
+		bool IsConnecting;
 
 		/// <summary>Connects; the callback's OnConnected follows on the UI thread.</summary>
 		public void Connect()
@@ -104,11 +93,10 @@ namespace Android.Gms.Location
 
 namespace Android.Gms.Maps.Model
 {
+	/// <summary>The app imports this namespace and uses nothing in it.</summary>
 	public class LatLng : Java.Lang.Object
 	{
-		public LatLng(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; }
-		public double Latitude { get; }
-		public double Longitude { get; }
+		LatLng() { }
 	}
 }
 
@@ -210,12 +198,10 @@ namespace Xamarin.Media
 		public string Name { get; set; }
 	}
 
-	public sealed class MediaFile : IDisposable
+	public sealed class MediaFile
 	{
 		internal MediaFile(string path) { Path = path; }
 		public string Path { get; }
-		public Stream GetStream() => File.OpenRead(Path);
-		public void Dispose() { }
 	}
 
 	/// <summary>The camera: its intent opens the device's camera, which returns the file given by the photo command.</summary>
@@ -226,7 +212,6 @@ namespace Xamarin.Media
 
 		public MediaPicker(Context context) { }
 		public bool IsCameraAvailable => true;
-		public bool PhotosSupported => true;
 
 		/// <summary>The photo is stored as Pictures/Directory/Name in the app's data folder.</summary>
 		public Intent GetTakePhotoUI(StoreCameraMediaOptions options)
@@ -253,7 +238,7 @@ namespace Xamarin.Controls
 	public class SignaturePadView : RelativeLayout
 	{
 		internal const int PadWidth = 600, PadHeight = 200;
-		readonly List<PointF[]> strokes = new List<PointF[]>();
+		readonly List<(float x, float y)[]> strokes = new List<(float, float)[]>();
 
 		public SignaturePadView(Context context) : base(context)
 		{
@@ -265,12 +250,11 @@ namespace Xamarin.Controls
 
 		public TextView Caption { get; }
 		public TextView SignaturePrompt { get; }
-		public Color BackgroundColor { get; set; } = Color.Transparent;
+		public Color BackgroundColor { get; set; } = Color.White;
 		public Color StrokeColor { get; set; } = Color.Black;
 		public float StrokeWidth { get; set; } = 2;
 		public bool IsBlank => strokes.Count == 0;
-		public void Clear() => strokes.Clear();
-		internal void AddStroke(PointF[] points) => strokes.Add(points);
+		internal void AddStroke((float x, float y)[] points) => strokes.Add(points);
 
 		/// <summary>The strokes drawn on the pad's background, PadWidth x PadHeight pixels.</summary>
 		public Bitmap GetImage()
@@ -284,10 +268,10 @@ namespace Xamarin.Controls
 			foreach (var s in strokes)
 				for (int k = 0; k + 1 < s.Length; k++)
 				{
-					float dx = s[k + 1].X - s[k].X, dy = s[k + 1].Y - s[k].Y;
+					float dx = s[k + 1].x - s[k].x, dy = s[k + 1].y - s[k].y;
 					int steps = (int)Math.Max(1, Math.Sqrt(dx * dx + dy * dy));
 					for (int t = 0; t <= steps; t++)
-						Dot(bmp, s[k].X + dx * t / steps, s[k].Y + dy * t / steps, r);
+						Dot(bmp, s[k].x + dx * t / steps, s[k].y + dy * t / steps, r);
 				}
 			return bmp;
 		}
@@ -305,22 +289,11 @@ namespace Xamarin.Controls
 	}
 }
 
-namespace Android.Graphics
-{
-	public struct PointF
-	{
-		public PointF(float x, float y) { X = x; Y = y; }
-		public float X;
-		public float Y;
-	}
-}
-
 namespace DSoft.Messaging
 {
 	public class MessageBusEvent
 	{
 		public string EventId { get; set; }
-		public object Sender { get; set; }
 		public object[] Data { get; set; }
 	}
 
@@ -346,11 +319,11 @@ namespace DSoft.Messaging
 			lock (handlers) handlers.RemoveAll(h => h.EventId == eventId);
 		}
 
-		public void Post(string eventId, object sender = null, object[] data = null)
+		public void Post(string eventId, object sender, object[] data)
 		{
 			MessageBusEventHandler[] matching;
 			lock (handlers) matching = handlers.Where(h => h.EventId == eventId).ToArray();
-			var evt = new MessageBusEvent { EventId = eventId, Sender = sender, Data = data ?? new object[0] };
+			var evt = new MessageBusEvent { EventId = eventId, Data = data ?? new object[0] };
 			foreach (var h in matching) h.EventAction?.Invoke(sender, evt);
 		}
 	}

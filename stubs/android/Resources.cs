@@ -88,10 +88,8 @@ namespace Android.Host
 
 		string Need(string kind, int id) => Name(kind, id) ?? throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
 
-		public string String(int id) => strings.TryGetValue(Need("String", id), out var s) ? Text(s) : throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
 		public string[] StringArray(int id) => arrays.TryGetValue(Need("Array", id), out var a) ? a.Select(Text).ToArray() : throw new NotFoundException("Array resource ID #0x" + id.ToString("x"));
 		public Android.Graphics.Color Color(int id) => colors.TryGetValue(Need("Color", id), out var c) ? Android.Graphics.Color.ParseColor(Resolve(c, colors)) : throw new NotFoundException("Color resource ID #0x" + id.ToString("x"));
-		public string DrawableName(int id) => Name("Drawable", id);
 
 		static string Resolve(string v, Dictionary<string, string> d) => v.StartsWith("@") && d.TryGetValue(v.Substring(v.IndexOf('/') + 1), out var r) ? Resolve(r, d) : v;
 
@@ -159,11 +157,9 @@ namespace Android.Host
 			}
 			var type = ViewType(tag);
 			if (type == null)
-				view = e.HasElements || tag.EndsWith("Layout") || tag == "merge" ? new ViewGroup(context) : new View(context);
+				view = e.HasElements || tag.EndsWith("Layout") ? new ViewGroup(context) : new View(context);
 			else
-				view = (View)(type.GetConstructor(new[] { typeof(Context) })?.Invoke(new object[] { context })
-					?? Activator.CreateInstance(type, context, null));
-			view.ElementName = tag;
+				view = (View)Activator.CreateInstance(type, context);
 			SetId(view, ResourceTable.Attr(e, "id"));
 			var visibility = ResourceTable.Attr(e, "visibility");
 			if (visibility == "gone") view.Visibility = ViewStates.Gone;
@@ -173,11 +169,6 @@ namespace Android.Host
 			{
 				tv.Text = res.Text(ResourceTable.Attr(e, "text"));
 				tv.Hint = res.Text(ResourceTable.Attr(e, "hint"));
-				var input = ResourceTable.Attr(e, "inputType") ?? "";
-				if (input.Contains("number")) tv.InputType = Android.Text.InputTypes.ClassNumber;
-				else if (input.Contains("phone")) tv.InputType = Android.Text.InputTypes.ClassPhone;
-				else if (input.Contains("Password")) tv.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationPassword;
-				if (view is CompoundButton cb) cb.Checked = ResourceTable.Attr(e, "checked") == "true";
 			}
 			if (view is ImageView iv && ResourceTable.Attr(e, "src") is string src)
 				iv.ImageName = ResourceTable.RefName(src);
@@ -188,8 +179,7 @@ namespace Android.Host
 			}
 			if (view is ViewGroup group && !(view is AdapterView))
 				foreach (var child in e.Elements())
-					if (child.Name.LocalName != "requestFocus")
-						group.AddView(Build(context, child));
+					group.AddView(Build(context, child));
 			return view;
 		}
 
@@ -228,7 +218,6 @@ namespace Android.Host
 					ItemId = idName == null ? 0 : res.Value("Id", idName),
 					Title = res.Text(ResourceTable.Attr(item, "title")) ?? idName,
 					IsVisible = ResourceTable.Attr(item, "visible") != "false",
-					IsEnabled = ResourceTable.Attr(item, "enabled") != "false",
 				});
 			}
 		}
