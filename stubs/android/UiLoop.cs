@@ -13,7 +13,6 @@ namespace Android.Host
 
 		readonly object gate = new object();
 		readonly Queue<(SendOrPostCallback cb, object state)> queue = new Queue<(SendOrPostCallback, object)>();
-		readonly List<(DateTime due, Action action)> delayed = new List<(DateTime, Action)>();
 		readonly Thread thread;
 		bool running;
 		int asyncOps;
@@ -38,17 +37,6 @@ namespace Android.Host
 
 		public void Post(Action action) => Post(_ => action(), null);
 
-		public void PostDelayed(Action action, long millis)
-		{
-			lock (gate) { delayed.Add((DateTime.UtcNow.AddMilliseconds(millis), action)); Monitor.PulseAll(gate); }
-		}
-
-		public override void Send(SendOrPostCallback d, object state)
-		{
-			if (IsUiThread) { d(state); return; }
-			Run(() => d(state));
-		}
-
 		public override SynchronizationContext CreateCopy() => this;
 		public override void OperationStarted() { Interlocked.Increment(ref asyncOps); }
 		public override void OperationCompleted() { Interlocked.Decrement(ref asyncOps); lock (gate) lastBusy = DateTime.UtcNow; }
@@ -56,7 +44,7 @@ namespace Android.Host
 		/// <summary>Drops work that is queued or delayed (the app's process is gone).</summary>
 		public void Clear()
 		{
-			lock (gate) { queue.Clear(); delayed.Clear(); asyncOps = 0; }
+			lock (gate) { queue.Clear(); asyncOps = 0; }
 		}
 
 		/// <summary>Runs the function on the UI thread and returns its result; exceptions are rethrown here.</summary>
@@ -83,8 +71,7 @@ namespace Android.Host
 
 		/// <summary>
 		/// Waits until the app is idle: nothing queued or running on the UI thread for quietMs, no
-		/// async void handler of the app still running, no HTTP request in flight, no delayed post
-		/// due within a second; at most maxWait.
+		/// async void handler of the app still running, no HTTP request in flight; at most maxWait.
 		/// </summary>
 		public void WaitIdle(int quietMs = 150, double maxWaitSeconds = 10)
 		{
@@ -94,10 +81,8 @@ namespace Android.Host
 			{
 				lock (gate)
 				{
-					var now = DateTime.UtcNow;
-					bool soon = delayed.Exists(x => x.due < now.AddSeconds(1));
-					if (queue.Count == 0 && !running && !soon && asyncOps <= 0 && HttpWatch.InFlight <= 0
-						&& (now - lastBusy).TotalMilliseconds >= quietMs)
+					if (queue.Count == 0 && !running && asyncOps <= 0 && HttpWatch.InFlight <= 0
+						&& (DateTime.UtcNow - lastBusy).TotalMilliseconds >= quietMs)
 						return;
 				}
 				Thread.Sleep(20);
@@ -112,19 +97,7 @@ namespace Android.Host
 				(SendOrPostCallback cb, object state) item;
 				lock (gate)
 				{
-					while (true)
-					{
-						var now = DateTime.UtcNow;
-						for (int i = 0; i < delayed.Count; i++)
-							if (delayed[i].due <= now)
-							{
-								var a = delayed[i].action;
-								queue.Enqueue((_ => a(), null));
-								delayed.RemoveAt(i--);
-							}
-						if (queue.Count > 0) break;
-						Monitor.Wait(gate, 50);
-					}
+					while (queue.Count == 0) Monitor.Wait(gate);
 					item = queue.Dequeue();
 					running = true;
 				}
