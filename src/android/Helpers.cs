@@ -42,8 +42,7 @@ namespace galbevan.mobile3.android
 
         /// <summary>
         /// The error indicator item opens the troubleshooting screen and shows the poll or database
-        /// error there: the message is queued, so it reaches the screen on display once the view
-        /// has opened.
+        /// error there, handed over through the activity bridge.
         /// </summary>
         public static void ShowIndicationMessages(Android.App.Activity that, IMenuItem item)
         {
@@ -52,7 +51,7 @@ namespace galbevan.mobile3.android
             {
                 var body = TroubleshootData.IsDbError ? TroubleshootData.DbErrorMessage : TroubleshootData.PollErrorMessage;
                 SharedViews.ShowIndicationMessage(() => that.StartActivity(typeof(TroubleshootActivity)),
-                    (title, message) => new Platform().Invoke(() => (BaseActivity.Current ?? that).ShowMessage2(title, message)), "Error", body);
+                    (title, message) => ActivityBridge.FinishedLoading = screen => ((Android.App.Activity)screen).ShowMessage2(title, message), "Error", body);
             }
         }
 

@@ -71,7 +71,11 @@ namespace galbevan.mobile3.android
                     // The shift items that the stored schedule got at its login are added again
                     // from the current shift state.
                     LoginVM.DriverSchedule.Events = LoginVM.DriverSchedule.Events.Where(ev => ev.EventType != ScheduleEventType.BeginShift && ev.EventType != ScheduleEventType.FinishShift).ToList();
-                    this.DriverSchedule(LoginVM, Helpers.IsLoading(this));
+                    // A future schedule resumes as it opened, without the services.
+                    if (AppData.IsFutureSchedule)
+                        SharedCalendarView.DriverSchedule(LoginVM, () => { StartActivity(typeof(HomeActivity)); Finish(); });
+                    else
+                        this.DriverSchedule(LoginVM, Helpers.IsLoading(this));
                 }
             }
             catch (Exception ex)

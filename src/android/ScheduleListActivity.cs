@@ -127,6 +127,30 @@ namespace galbevan.mobile3.android
             //you hit the device back button and jump back to login screen
             //do nothing
         }
+
+        public new void ViewEventHandler(object e, EventArgs args)
+        {
+            try
+            {
+                var eventArgument = args as System.ComponentModel.PropertyChangedEventArgs;
+                if (eventArgument != null && eventArgument.PropertyName == "ScheduleCollection")
+                {
+                    RunOnUiThread(() =>
+                    {
+                        dataSource = new HolderAdapter<ScheduleEvent, ScheduleListViewHolder>(this.LayoutInflater, VM.ScheduleCollection.ToArray());
+                        lstSchedules.Adapter = dataSource;
+                    });
+                }
+                else if (eventArgument != null && eventArgument.PropertyName == "IndicateError")
+                    IndicateError(this);
+                else
+                    base.ViewEventHandler(e, args);
+            }
+            catch (Exception ex)
+            {
+                Insightful.Report(ex);
+            }
+        }
         #endregion
 
         #region Controls

@@ -61,6 +61,7 @@ namespace galbevan.mobile3.android
             {
                 base.OnCreate(bundle);
                 SetContentView(Resource.Layout.Troubleshoot);
+                this.CreateBridge();
             }
             catch (Exception ex)
             {

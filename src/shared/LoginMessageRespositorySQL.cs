@@ -189,8 +189,8 @@ namespace galbevan.mobile3.shared
         }
 
         /// <summary>
-        /// Loads the employee's login, clears it and saves it back in logout mode; returns false if
-        /// no full login is stored.
+        /// Loads the employee's login, clears it and saves it back in logout mode; with no full login
+        /// stored there is nothing to clear.
         /// </summary>
         public static async Task<bool> Logout(int employeeId)
         {
@@ -203,7 +203,7 @@ namespace galbevan.mobile3.shared
                     var ret2 = await AddOrUpdate(login, true);
                     return ret2;
                 }
-                return false;
+                return true;
             });
 
             return ret;

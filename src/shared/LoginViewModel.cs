@@ -348,7 +348,6 @@ namespace galbevan.mobile3.shared
                     LoginObject.Ids.VehicleId = schedule.VehicleId;
                     LoginObject.DeviceId = schedule.DeviceId;
 
-                    TimekeepingData.TimeKeepingVM.ActionEventLog = PollServerUtility.ParseTimekeeping(schedule);
                     AppData.ScheduleVM.MessageQueue = schedule.Messages;
 
                     var isSaved = await InitializeBaseSettings(LoginObject);
@@ -363,8 +362,9 @@ namespace galbevan.mobile3.shared
                     ScheduleEvent firstEvent = schedule.Events.FirstOrDefault();
                     if (firstEvent != null)
                     {
-                        // A leading end break is dropped when the driver is not on break locally,
-                        // so the driver is not asked to end a break that never began.
+                        // A leading end break is dropped when the driver is not on break locally
+                        // (the schedule's log is read after this), so the driver is not asked to
+                        // end a break that never began.
                         bool isCurrentEndBreak = firstEvent.EventType == ScheduleEventType.EndBreak;
                         if (isCurrentEndBreak && isCurrentEndBreak != TimekeepingData.IsOnBreak)
                         {
@@ -372,6 +372,8 @@ namespace galbevan.mobile3.shared
                             schedule.Events = schedule.Events.Skip(1).ToList();
                         }
                     }
+
+                    TimekeepingData.TimeKeepingVM.ActionEventLog = PollServerUtility.ParseTimekeeping(schedule);
 
                     DriverSchedule = schedule;
 

@@ -27,7 +27,9 @@ namespace galbevan.mobile3.shared
         };
         Func<bool, string, ActionMessageResponse> createActionMessageResponse = (isSuccess, msg) => new ActionMessageResponse()
         {
-            serverResponse = new ServerResponse() { IsSuccess = isSuccess, Message = msg }
+            serverResponse = new ServerResponse() { IsSuccess = isSuccess, Message = msg },
+            // No schedule came back, so the sync must not take the schedule as emptied.
+            Schedules = null
         };
         /// <summary>
         /// A failed schedule request gives null, which ScheduleCommand reports as a connection
