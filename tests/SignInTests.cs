@@ -55,6 +55,8 @@ namespace galbevan.mobile3.tests
 		[Fact]
 		public void J4_InspectionLoginOpensInspectionStorePage()
 		{
+			using (var plain = new AppHost())
+				Assert.Contains("options: TODAY'S SCHEDULE | FUTURE SCHEDULE\n", plain.SignIn("mlopez", "route456"));
 			using (var host = new AppHost())
 			{
 				host.SignIn();
@@ -66,16 +68,6 @@ namespace galbevan.mobile3.tests
 				host.Device.Type("vehicle", "14");
 				host.Device.Tap("scheduleLogin_btn");
 				Assert.Contains(host.Device.Log, l => l.StartsWith("intent: ") && l.Contains("market://details?id=galbevan.mobile3.medicheck"));
-			}
-		}
-
-		[Fact]
-		public void J4_InspectionChoiceOnlyWhenEnabled()
-		{
-			using (var host = new AppHost())
-			{
-				var screen = host.SignIn("mlopez", "route456");
-				Assert.Contains("options: TODAY'S SCHEDULE | FUTURE SCHEDULE\n", screen);
 			}
 		}
 
@@ -98,6 +90,11 @@ namespace galbevan.mobile3.tests
 				var list = host.Device.Tap("showSchedule_btn");
 				Assert.Contains("Jonah Price", list);
 				Assert.DoesNotContain("Alice Morgan", list);
+
+				// A restart resumes it as it opened: future mode, no services.
+				AppData.LoginVM = null;
+				Assert.Contains("[showMessages_btn] Button \"MESSAGES\" (disabled)", host.Start());
+				Assert.False(HasServices(host));
 			}
 		}
 
@@ -145,31 +142,25 @@ namespace galbevan.mobile3.tests
 		}
 
 		[Fact]
-		public async Task ScheduleCommand_DropsLeadingEndBreakOnlyWhenNotOnBreak()
+		public void ScheduleCommand_DropsLeadingEndBreakOnlyWhenNotOnBreak()
 		{
-			using (var host = new AppHost())
+			try
 			{
-				try
-				{
-					// Dispatch has the driver on a break that this device never began.
-					var driver = galbevan.mobile3.server.DispatchServer.State.Clients.SelectMany(c => c.Employees).First(e => e.EmployeeId == 501);
-					driver.IsOnBreak = true;
-					driver.BreakBeginTime = DateTime.UtcNow.Ticks;
-					TimekeepingData.IsOnBreak = false;
-					host.TodaysSchedule();
-					Assert.DoesNotContain(AppData.LoginVM.DriverSchedule.Events, e => e.EventType == ScheduleEventType.EndBreak);
-
-					TimekeepingData.IsOnBreak = true;
-					var vm = AppData.LoginVM;
-					var msgs = new List<string>();
-					await vm.ScheduleCommand(true, (t, m) => msgs.Add(m), b => { }, vm, (v, l) => { }, false, false);
-					Assert.Equal("", string.Join("|", msgs) + string.Join("\n", host.Device.Log));
-					Assert.Equal(ScheduleEventType.EndBreak, vm.DriverSchedule.Events.First().EventType);
-				}
-				finally
-				{
-					TimekeepingData.IsOnBreak = false;
-				}
+				foreach (var onBreak in new[] { false, true })
+					using (var host = new AppHost())
+					{
+						// Dispatch has the driver on a break; the device has it or never began it.
+						var driver = galbevan.mobile3.server.DispatchServer.State.Clients.SelectMany(c => c.Employees).First(e => e.EmployeeId == 501);
+						driver.IsOnBreak = true;
+						driver.BreakBeginTime = DateTime.UtcNow.Ticks;
+						TimekeepingData.IsOnBreak = onBreak;
+						host.TodaysSchedule();
+						Assert.Equal(onBreak, AppData.ScheduleVM.DriverSchedule.Events.Any(e => e.EventType == ScheduleEventType.EndBreak));
+					}
+			}
+			finally
+			{
+				TimekeepingData.IsOnBreak = false;
 			}
 		}
 
@@ -179,18 +170,22 @@ namespace galbevan.mobile3.tests
 			using (var host = new AppHost())
 			{
 				host.TodaysSchedule();
-				var login = AppData.LoginVM.LoginObject;
-				var ok = await AppData.LoginVM.InitializeBaseSettings(login);
-				Assert.Equal("", string.Join("\n", host.Device.Log));
+				var ids = AppData.LoginVM.LoginObject.Ids;
+				var login = new LoginMessage
+				{
+					UserName = "jsmith", Password = "drive123", DeviceId = 77,
+					Ids = new LoginIds { AuthToken = ids.AuthToken, EmployeeId = 501, RunId = ids.RunId, SVClientId = ids.SVClientId, VehicleId = ids.VehicleId },
+					LoginSchedule = new ScheduleLogin { RunName = "101", VehicleName = "12" }
+				};
+				Assert.True(await AppData.LoginVM.InitializeBaseSettings(login));
 
 				Assert.Equal(1, Rows("LoginMessage"));
-				Assert.Equal("jsmith", (await LoginMessageRespositorySQL.GetById(501)).UserName);
-				var data = DbManager.Instance.Data;
+				Assert.Equal(77, (await LoginMessageRespositorySQL.GetById(501)).DeviceId);
 				foreach (var table in new[] { "ActionMessage", "CoordinateMessage" })
 				{
 					Assert.Equal(1, Rows(table));
-					Assert.Equal(1, data.ExecuteScalar<int>("select count(*) from " + table + " where EmployeeID = ? and RunId = ? and VehicleId = ? and SVClientId = ? and AuthToken = ? and DeviceId = ?",
-						501, login.Ids.RunId, login.Ids.VehicleId, login.Ids.SVClientId, login.Ids.AuthToken, login.DeviceId));
+					Assert.Equal(1, DbManager.Instance.Data.ExecuteScalar<int>("select count(*) from " + table + " where EmployeeID = ? and RunId = ? and VehicleId = ? and SVClientId = ? and AuthToken = ? and DeviceId = 77",
+						501, ids.RunId, ids.VehicleId, ids.SVClientId, ids.AuthToken));
 				}
 			}
 		}

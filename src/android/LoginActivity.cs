@@ -61,6 +61,8 @@ namespace galbevan.mobile3.android
                 this.CreateControls();
                 this.RegisterEvents();
 
+                // A view model kept from before (its check already done) raises no UserName change.
+                username.Text = LoginVM.UserName;
                 txtVersion.Text = SharedLoginViews.VersionText();
 
                 // A schedule login of today, under three hours old, resumes at the home screen

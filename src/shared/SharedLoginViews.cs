@@ -19,7 +19,7 @@ namespace galbevan.mobile3.shared
 		                                     Action<string, string> showMessage2,
 		                                     LoginViewModel loginVM)
 		{
-			// The stored login may be null; only the BeforeTodaysSchedule handler checks for that.
+			// The stored login may be null; the BeforeTodaysSchedule handler then ends the chain.
 			var login = await LoginMessageRespositorySQL.GetById(AppData.EmployeeId);
 
 			MessageBus.Default.Register(
@@ -35,8 +35,8 @@ namespace galbevan.mobile3.shared
 			                  loginVM,
 			                  () =>
 			                  {
-				                  loginVM.UserName = login.UserName;
-				                  loginVM.Password = login.Password;
+				                  loginVM.UserName = login?.UserName;
+				                  loginVM.Password = login?.Password;
 			                  },
 			                  showMessage2);
 					}
