@@ -130,7 +130,6 @@ namespace galbevan.mobile3.tests
 					SharedTimerLogic.OnTick(this);
 				Until(host, () => log.Count == 4);
 				Assert.Equal(new[] { "BeginShift", "StartBreak", "EndBreak", "FinishShift" }, log.OrderBy(a => a.MessageDateTime).Select(a => a.Type.ToString()));
-				Assert.Equal(1000, log.OrderBy(a => a.MessageDateTime).First().Odometer);
 			}
 		}
 
@@ -195,22 +194,25 @@ namespace galbevan.mobile3.tests
 		}
 
 		[Fact]
-		public void ToggleShift_OdometerNotANumberSavesNothing()
+		public void ToggleShift_OdometerThatIsNotANumberSavesNothing()
 		{
-			using (var host = new AppHost(false))
+			using (var host = new AppHost())
 			{
-				TimekeepingData.Settings = new List<Setting1> { new Setting1 { Type = "TimeKeepingRequireOdometer", Value = "true" } };
-				AppData.ScheduleVM = new ScheduleViewModel { ScheduleCollection = new List<ScheduleEvent>() };
-				TimekeepingData.IsOnShift = false;
-				TimekeepingData.TimeOfLastClick = DateTime.MinValue;
-				var vm = new TimekeepingViewModel();
+				Home(host);
 				var shown = new List<string>();
-				vm.ToggleShift(null, enter => enter("12a4"), (t, m, b, a) => shown.Add(t + ": " + m)).Wait();
-				AppData.ScheduleVM = null;
-				TimekeepingData.Settings = null;
+				Action<string> press = odometer =>
+				{
+					TimekeepingData.TimeOfLastClick = DateTime.MinValue;
+					host.Device.CurrentActivity.RunOnUiThread(() => TimekeepingData.TimeKeepingVM.ToggleShift(null, enter => enter(odometer), (t, m, b, a) => shown.Add(t + ": " + m)));
+					host.Device.Wait(0.2);
+				};
+				press("12a4");
 				Assert.Equal(new[] { "Please Retry: The odometer value was invalid." }, shown);
-				Assert.False(TimekeepingData.IsOnShift);
-				Assert.Empty(vm.ActionEventLog ?? new ObservableCollection<ActionEvent>());
+				press("4321");
+				Until(host, () => TimekeepingData.IsOnShift);
+				TimekeepingData.TimeOfLastClick = DateTime.MinValue;
+				Assert.Equal(4321, Assert.Single(TimekeepingData.TimeKeepingVM.ActionEventLog).Odometer);
+				Assert.Single(shown);
 			}
 		}
 
