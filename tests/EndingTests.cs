@@ -27,11 +27,12 @@ namespace galbevan.mobile3.tests
 			Assert.Contains("dialog: \"" + warning + "\" \"Are you sure you want to log off?\"", host.Device.Tap("logout_btn"));
 			Assert.Contains("Enter odometer reading", host.Device.Press("Okay"));
 			host.Device.Input("5000");
-			System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Input('5000');" + "\n");
 			Assert.Contains("SignatureActivity", host.Device.Press("Save"));
 			host.Device.Sign();
-			System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Sign();" + "\n");
-			return host.Device.Menu("save");
+			System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "menu\n");
+			var r = host.Device.Menu("save");
+			System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "menu done\n");
+			return r;
 		}
 
 		[Fact]
@@ -40,25 +41,24 @@ namespace galbevan.mobile3.tests
 			using (var host = new AppHost())
 			{
 				host.TodaysSchedule("102", "14", "mlopez", "route456");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.TodaysSchedule('102', '14', 'mlopez" + "\n");
 				host.Device.Gps(39.8261, -89.6465);
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Gps(39.8261, -89.6465);" + "\n");
 				host.Device.Tap("showSchedule_btn");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Tap('showSchedule_btn');" + "\n");
 				host.Device.Item("lstSchedules", 0);
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Item('lstSchedules', 0);" + "\n");
 				host.Device.Item("EventDetailList", 14);
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Item('EventDetailList', 14);" + "\n");
 				host.Device.Menu("homemenu");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Menu('homemenu');" + "\n");
 				var stop = Server.Clients[0].Trips.SelectMany(t => t.Stops).First(s => s.ServiceId == 2001);
 				Assert.Null(stop.ArriveDateTime);
 
+				var asm = typeof(Android.Host.Device).Assembly;
+				var ui = asm.GetType("Android.Host.UiLoop");
+				var main = ui.GetField("Main").GetValue(null);
+				var bf = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+				var stopSampling = false;
+				new System.Threading.Thread(() => { while (!stopSampling) { System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "ops=" + ui.GetField("asyncOps", bf).GetValue(main) + " running=" + ui.GetField("running", bf).GetValue(main) + " http=" + asm.GetType("Android.Host.HttpWatch").GetField("InFlight").GetValue(null) + " q=" + ((System.Collections.ICollection)ui.GetField("queue", bf).GetValue(main)).Count + " lb=" + ((DateTime)ui.GetField("lastBusy", bf).GetValue(main)).ToLocalTime().ToString("ss.fff") + "\n"); System.Threading.Thread.Sleep(300); } }) { IsBackground = true }.Start();
 				Logout(host, "Ending Session");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "Logout(host, 'Ending Session');" + "\n");
+				stopSampling = true;
 
 				Until(host, () => host.Device.CurrentActivity is android.LoginActivity);
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "Until(host, () => host.Device.CurrentAct" + "\n");
 				Assert.Contains("[username] EditText \"mlopez\"", host.Device.Screen());
 				Assert.NotNull(stop.ArriveDateTime);
 				Assert.Single(Server.Logoffs);
@@ -74,26 +74,17 @@ namespace galbevan.mobile3.tests
 			using (var host = new AppHost())
 			{
 				host.SignIn();
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.SignIn();" + "\n");
 				host.Device.Pick("loginSpinner", 1);
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Pick('loginSpinner', 1);" + "\n");
 				host.Device.Type("run", "101");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Type('run', '101');" + "\n");
 				host.Device.Type("vehicle", "12");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Type('vehicle', '12');" + "\n");
 				host.Device.Tap("scheduleLogin_btn");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Tap('scheduleLogin_btn');" + "\n");
 				host.Device.Date(DateTime.Today.AddDays(1));
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Date(DateTime.Today.AddDays(" + "\n");
 				Assert.True(AppData.IsFutureSchedule);
 
 				host.Device.Tap("logout_btn");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Tap('logout_btn');" + "\n");
 				host.Device.Press("Okay");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Press('Okay');" + "\n");
 
 				Until(host, () => host.Device.CurrentActivity is android.LoginActivity);
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "Until(host, () => host.Device.CurrentAct" + "\n");
 				Assert.Single(Server.Logoffs);
 				Assert.False(AppData.IsFutureSchedule);
 			}
@@ -105,12 +96,10 @@ namespace galbevan.mobile3.tests
 			using (var host = new AppHost())
 			{
 				host.TodaysSchedule("102", "14", "mlopez", "route456");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.TodaysSchedule('102', '14', 'mlopez" + "\n");
 				AppHost.StopServer();
 
 				var screen = Logout(host, "Ending Session");
 				Until(host, () => host.Device.Screen().Contains("Please retry to sign out."));
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "Until(host, () => host.Device.Screen().C" + "\n");
 
 				Assert.NotNull(AppData.LoginVM);
 				Assert.Equal("102", AppData.ScheduleVM.DriverSchedule.RunName);
@@ -126,16 +115,13 @@ namespace galbevan.mobile3.tests
 			using (var host = new AppHost())
 			{
 				host.TodaysSchedule();
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.TodaysSchedule();" + "\n");
 				var home = host.Device.CurrentActivity;
 				var token = AppData.AuthToken;
 
 				Assert.Contains("dialog: \"Refreshing Login\"", host.Device.Tap("logout_login_btn"));
 				host.Device.Press("Okay");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Press('Okay');" + "\n");
 
 				Until(host, () => host.Device.CurrentActivity is android.HomeActivity && host.Device.CurrentActivity != home && AppData.AuthToken != null && AppData.AuthToken != token);
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "Until(host, () => host.Device.CurrentAct" + "\n");
 				var screen = host.Device.Screen();
 				Assert.Contains("Run: 101", screen);
 				Assert.Contains("Vehicle: 12", screen);
@@ -147,7 +133,6 @@ namespace galbevan.mobile3.tests
 				// The chain's handlers are gone: posting its first step logs in no one.
 				MessageBus.Default.Post("BeforeLogIn");
 				host.Device.Wait(0.3);
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Wait(0.3);" + "\n");
 				Assert.Equal(1, Sessions(501));
 			}
 		}
@@ -158,16 +143,12 @@ namespace galbevan.mobile3.tests
 			using (var host = new AppHost())
 			{
 				host.TodaysSchedule();
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.TodaysSchedule();" + "\n");
 				DbManager.Instance.Data.DeleteAll<ScheduleLogin>();
 
 				host.Device.Tap("logout_login_btn");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Tap('logout_login_btn');" + "\n");
 				host.Device.Press("Okay");
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "host.Device.Press('Okay');" + "\n");
 
 				Until(host, () => host.Device.Screen().Contains("Error: Missing Requirements for Refresh Login"));
-				System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "Until(host, () => host.Device.Screen().C" + "\n");
 				Assert.Contains("LoginActivity", host.Device.Press("Proceed"));
 			}
 		}

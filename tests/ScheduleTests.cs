@@ -24,12 +24,12 @@ namespace galbevan.mobile3.tests
 			return host;
 		}
 
-		/// <summary>Taps the row with this label on the current list screen.</summary>
-		static string Row(AppHost host, string label, string list = "EventDetailList")
+		/// <summary>Taps the event detail row with this label.</summary>
+		static string Row(AppHost host, string label)
 		{
 			var match = Regex.Match(host.Device.Screen(), @"^  (\d+): " + Regex.Escape(label) + "$", RegexOptions.Multiline);
 			Assert.True(match.Success, "no row " + label + "\n" + host.Device.Screen());
-			return host.Device.Item(list, int.Parse(match.Groups[1].Value));
+			return host.Device.Item("EventDetailList", int.Parse(match.Groups[1].Value));
 		}
 
 		/// <summary>Raises the timer's ticks up to the next sync, as the timer service does, and waits until done holds.</summary>
