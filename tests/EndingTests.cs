@@ -29,10 +29,7 @@ namespace galbevan.mobile3.tests
 			host.Device.Input("5000");
 			Assert.Contains("SignatureActivity", host.Device.Press("Save"));
 			host.Device.Sign();
-			System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "menu\n");
-			var r = host.Device.Menu("save");
-			System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "menu done\n");
-			return r;
+			return host.Device.Menu("save");
 		}
 
 		[Fact]
@@ -41,22 +38,16 @@ namespace galbevan.mobile3.tests
 			using (var host = new AppHost())
 			{
 				host.TodaysSchedule("102", "14", "mlopez", "route456");
-				host.Device.Gps(39.8261, -89.6465);
+				host.Device.Gps(39.9, -89.5);
 				host.Device.Tap("showSchedule_btn");
 				host.Device.Item("lstSchedules", 0);
 				host.Device.Item("EventDetailList", 14);
+				host.Device.Press("Override");
 				host.Device.Menu("homemenu");
 				var stop = Server.Clients[0].Trips.SelectMany(t => t.Stops).First(s => s.ServiceId == 2001);
 				Assert.Null(stop.ArriveDateTime);
 
-				var asm = typeof(Android.Host.Device).Assembly;
-				var ui = asm.GetType("Android.Host.UiLoop");
-				var main = ui.GetField("Main").GetValue(null);
-				var bf = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-				var stopSampling = false;
-				new System.Threading.Thread(() => { while (!stopSampling) { System.IO.File.AppendAllText("/tmp/ending-time.txt", DateTime.Now.ToString("ss.fff ") + "ops=" + ui.GetField("asyncOps", bf).GetValue(main) + " running=" + ui.GetField("running", bf).GetValue(main) + " http=" + asm.GetType("Android.Host.HttpWatch").GetField("InFlight").GetValue(null) + " q=" + ((System.Collections.ICollection)ui.GetField("queue", bf).GetValue(main)).Count + " lb=" + ((DateTime)ui.GetField("lastBusy", bf).GetValue(main)).ToLocalTime().ToString("ss.fff") + "\n"); System.Threading.Thread.Sleep(300); } }) { IsBackground = true }.Start();
 				Logout(host, "Ending Session");
-				stopSampling = true;
 
 				Until(host, () => host.Device.CurrentActivity is android.LoginActivity);
 				Assert.Contains("[username] EditText \"mlopez\"", host.Device.Screen());

@@ -408,16 +408,22 @@ public class ServerState
 		}
 	}
 
+	/// <summary>The run a message goes to or comes from; the failure (unknown client or run, no text) else null.</summary>
+	ServerResponse MessageRun(int clientId, int runId, string text, out Run run)
+	{
+		var client = ClientOf(clientId);
+		run = client?.Runs.FirstOrDefault(r => r.RunId == runId);
+		if (client == null)
+			return Fail($"Client {clientId} was not found.");
+		if (run == null)
+			return Fail($"Run {runId} was not found.");
+		return string.IsNullOrWhiteSpace(text) ? Fail("Message cannot be empty.") : null;
+	}
+
 	public ServerResponse PostDriverMessage(DriverMessage m)
 	{
-		var client = ClientOf(m.SVClientId);
-		if (client == null)
-			return Fail($"Client {m.SVClientId} was not found.");
-		var run = client.Runs.FirstOrDefault(r => r.RunId == m.RunId);
-		if (run == null)
-			return Fail($"Run {m.RunId} was not found.");
-		if (string.IsNullOrWhiteSpace(m.MessageText))
-			return Fail("Message cannot be empty.");
+		if (MessageRun(m.SVClientId, m.RunId, m.MessageText, out var run) is ServerResponse failed)
+			return failed;
 		run.Messages.Add(new DispatchMessage
 		{
 			Message = m.MessageText, WasOutgoingMessage = true,
@@ -501,14 +507,8 @@ public class ServerState
 
 	public ServerResponse SendMessage(SendMessageMessage m)
 	{
-		var client = ClientOf(m.SVClientId);
-		if (client == null)
-			return Fail($"Client {m.SVClientId} was not found.");
-		var run = client.Runs.FirstOrDefault(r => r.RunId == m.RunId);
-		if (run == null)
-			return Fail($"Run {m.RunId} was not found.");
-		if (string.IsNullOrWhiteSpace(m.MessageText))
-			return Fail("Message cannot be empty.");
+		if (MessageRun(m.SVClientId, m.RunId, m.MessageText, out var run) is ServerResponse failed)
+			return failed;
 		run.Messages.Add(new DispatchMessage { Message = m.MessageText, ReceiveTime = DateTime.Now, WasOutgoingMessage = false });
 		Queue(run, m.MessageText, false);
 		return Ok("Message queued.");
