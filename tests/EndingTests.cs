@@ -14,7 +14,7 @@ namespace galbevan.mobile3.tests
 		static int Sessions(int employeeId) => Server.Sessions.Values.Count(e => e.EmployeeId == employeeId);
 
 		/// <summary>Lets time pass until the app's background work has brought the condition about.</summary>
-		static void Until(AppHost host, Func<bool> condition)
+		static void Until(Func<bool> condition)
 		{
 			for (int i = 0; i < 100 && !condition(); i++)
 				System.Threading.Thread.Sleep(100);
@@ -49,7 +49,7 @@ namespace galbevan.mobile3.tests
 
 				Logout(host, "Ending Session");
 
-				Until(host, () => host.Device.CurrentActivity is android.LoginActivity);
+				Until(() => host.Device.CurrentActivity is android.LoginActivity);
 				Assert.Contains("[username] EditText \"mlopez\"", host.Device.Screen());
 				Assert.NotNull(stop.ArriveDateTime);
 				Assert.Single(Server.Logoffs);
@@ -75,7 +75,7 @@ namespace galbevan.mobile3.tests
 				host.Device.Tap("logout_btn");
 				host.Device.Press("Okay");
 
-				Until(host, () => host.Device.CurrentActivity is android.LoginActivity);
+				Until(() => host.Device.CurrentActivity is android.LoginActivity);
 				Assert.Single(Server.Logoffs);
 				Assert.False(AppData.IsFutureSchedule);
 			}
@@ -89,8 +89,8 @@ namespace galbevan.mobile3.tests
 				host.TodaysSchedule("102", "14", "mlopez", "route456");
 				AppHost.StopServer();
 
-				var screen = Logout(host, "Ending Session");
-				Until(host, () => host.Device.Screen().Contains("Please retry to sign out."));
+				Logout(host, "Ending Session");
+				Until(() => host.Device.Screen().Contains("Please retry to sign out."));
 
 				Assert.NotNull(AppData.LoginVM);
 				Assert.Equal("102", AppData.ScheduleVM.DriverSchedule.RunName);
@@ -112,7 +112,7 @@ namespace galbevan.mobile3.tests
 				Assert.Contains("dialog: \"Refreshing Login\"", host.Device.Tap("logout_login_btn"));
 				host.Device.Press("Okay");
 
-				Until(host, () => host.Device.CurrentActivity is android.HomeActivity && host.Device.CurrentActivity != home && AppData.AuthToken != null && AppData.AuthToken != token);
+				Until(() => host.Device.CurrentActivity is android.HomeActivity && host.Device.CurrentActivity != home && AppData.AuthToken != null && AppData.AuthToken != token);
 				var screen = host.Device.Screen();
 				Assert.Contains("Run: 101", screen);
 				Assert.Contains("Vehicle: 12", screen);
@@ -139,7 +139,7 @@ namespace galbevan.mobile3.tests
 				host.Device.Tap("logout_login_btn");
 				host.Device.Press("Okay");
 
-				Until(host, () => host.Device.Screen().Contains("Error: Missing Requirements for Refresh Login"));
+				Until(() => host.Device.Screen().Contains("Error: Missing Requirements for Refresh Login"));
 				Assert.Contains("LoginActivity", host.Device.Press("Proceed"));
 			}
 		}
@@ -170,6 +170,8 @@ namespace galbevan.mobile3.tests
 				Assert.Equal("On Shift", Title(logout, true, true, true, pickUp, finish));
 				Assert.Equal("On Break", Title(logout, true, false, true, begin, pickUp, finish));
 				Assert.Equal("Ending Session", Title(logout, true, false, false, begin, pickUp, finish));
+				TimekeepingData.Settings = null;
+				AppData.ScheduleVM = null;
 			}
 		}
 
