@@ -111,7 +111,7 @@ public class ActionMessage
 public class ActionMessageResponse
 {
 	public ServerResponse serverResponse { get; set; }
-	public List<ScheduleEvent> Schedules { get; set; } = new();
+	public List<ScheduleEvent> Schedules { get; set; }
 	public List<int> AckSchChangeMessageTriggerIds { get; set; } = new();
 	public List<int> AckDispatchMessageTriggerIds { get; set; } = new();
 	public List<string> DispatchMessages { get; set; } = new();
