@@ -357,7 +357,7 @@ public class ServerState
 				stop.ArriveDateTime = Stamp(action.MessageDateTime);
 				break;
 			case ActionType.GPSArrive when stop != null:
-				stop.GPSArriveDateTime = Stamp(action.MessageDateTime);
+				stop.GPSArriveDateTime ??= Stamp(action.MessageDateTime);
 				break;
 			case ActionType.Perform or ActionType.AssistantPerform when stop != null:
 				stop.Done = true;
