@@ -80,6 +80,8 @@ namespace galbevan.mobile3.tests
 				Assert.True(Server(s => s.Actions.Any(a => a.Type.ToString() == "GPSArrive" && a.ServiceId == 2001)));
 				Assert.Equal(0, Rows("select count(*) from ActionEvent"));
 				Until(host, () => !string.IsNullOrEmpty(AppData.ScheduleVM.ScheduleCollection.First().GPSArriveDateTime));
+				host.Device.Tap("showSchedule_btn");
+				Assert.Contains("GPS Arrived", host.Device.Item("lstSchedules", 0));
 				var sent = GpsArrivals();
 				Tick();
 				Tick();

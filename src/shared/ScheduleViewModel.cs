@@ -242,6 +242,7 @@ namespace galbevan.mobile3.shared
                 info("Scheduled", e.SchTime);
                 info("Estimated", e.EstTime);
                 info("Arrived", e.ArriveDateTime);
+                info("GPS Arrived", e.GPSArriveDateTime);
                 info("Location", e.LocationName);
                 info("Space Type", e.SpaceType);
                 info("Additional Passengers", e.AdditionalPassengers);
