@@ -47,6 +47,14 @@ namespace galbevan.mobile3.tests
 			return Device.Screen();
 		}
 
+		/// <summary>Lets time pass until the app's background work has brought the condition about.</summary>
+		public static void Until(Func<bool> condition)
+		{
+			for (int i = 0; i < 100 && !condition(); i++)
+				System.Threading.Thread.Sleep(100);
+			Assert.True(condition());
+		}
+
 		public static void StopServer() => server?.StopAsync().GetAwaiter().GetResult();
 
 		public string SignIn(string user = "jsmith", string password = "drive123")

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using galbevan.mobile3.shared;
 using Xunit;
+using static galbevan.mobile3.tests.AppHost;
 using Srv = galbevan.mobile3.server;
 
 namespace galbevan.mobile3.tests
@@ -12,14 +13,6 @@ namespace galbevan.mobile3.tests
 		static Srv.ServerState Server => Srv.DispatchServer.State;
 
 		static int Sessions(int employeeId) => Server.Sessions.Values.Count(e => e.EmployeeId == employeeId);
-
-		/// <summary>Lets time pass until the app's background work has brought the condition about.</summary>
-		static void Until(Func<bool> condition)
-		{
-			for (int i = 0; i < 100 && !condition(); i++)
-				System.Threading.Thread.Sleep(100);
-			Assert.True(condition());
-		}
 
 		/// <summary>Logout through its dialogs: confirm, odometer, signature.</summary>
 		static string Logout(AppHost host, string warning)

@@ -116,7 +116,8 @@ namespace galbevan.mobile3.tests
 				host.Device.Input("12345");
 				host.Device.Press("Save");
 				host.Device.Sign();
-				Assert.Contains("LoginActivity", host.Device.Menu("save"));
+				host.Device.Menu("save");
+				AppHost.Until(() => host.Device.CurrentActivity is LoginActivity);
 				Assert.Contains("LoginActivity", host.Start());
 			}
 		}
