@@ -180,13 +180,7 @@ namespace galbevan.mobile3.shared
 					return false;
 				}
 
-		        var geometrics = new GeometricsBLL();
-				var point1 = geometrics.ToWorld(CoordinateUtility.CurrentPosition.Latitude, CoordinateUtility.CurrentPosition.Longitude);
-				var point2 = geometrics.ToWorld(evnt.Latitude, evnt.Longitude);
-				var wlCircle = new WorldLine(point1, point2);
-				// Converts meters to miles. The factor used is 0.000621371; 1000 m gives about
-				// 0.621.
-				var distanceInMiles = wlCircle.DistanceInMeters() * 0.000621371;
+				var distanceInMiles = ScheduleViewModel.MilesTo(evnt);
 
 				return AppData.ScheduleVM.GetProximityValidatiy(distanceInMiles);
 			}

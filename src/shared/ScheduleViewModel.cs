@@ -13,6 +13,7 @@ namespace galbevan.mobile3.shared
     /// </summary>
     public class ScheduleViewModel : BaseViewModel
     {
+        // Meters to miles: 1000 m gives about 0.621.
         const double metersToMiles = 0.000621371;
         /// <summary>
         /// Used when the run gives no AutoArriveDistanceMiles.
@@ -160,15 +161,23 @@ namespace galbevan.mobile3.shared
         {
             get
             {
-                var position = CoordinateUtility.CurrentPosition;
-                if (position == null || SelectedEvent == null)
+                if (CoordinateUtility.CurrentPosition == null || SelectedEvent == null)
                     return double.PositiveInfinity;
 
-                var geometrics = new GeometricsBLL();
-                var point1 = geometrics.ToWorld(position.Latitude, position.Longitude);
-                var point2 = geometrics.ToWorld(SelectedEvent.Latitude, SelectedEvent.Longitude);
-                return new WorldLine(point1, point2).DistanceInMeters() * metersToMiles;
+                return MilesTo(SelectedEvent);
             }
+        }
+
+        /// <summary>
+        /// Great-circle miles from the current position, which must be set, to the event.
+        /// </summary>
+        public static double MilesTo(ScheduleEvent evnt)
+        {
+            var position = CoordinateUtility.CurrentPosition;
+            var geometrics = new GeometricsBLL();
+            var point1 = geometrics.ToWorld(position.Latitude, position.Longitude);
+            var point2 = geometrics.ToWorld(evnt.Latitude, evnt.Longitude);
+            return new WorldLine(point1, point2).DistanceInMeters() * metersToMiles;
         }
 
         public bool IsValidProximity
