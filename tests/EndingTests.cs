@@ -99,9 +99,16 @@ namespace galbevan.mobile3.tests
 			using (var host = new AppHost())
 			{
 				host.TodaysSchedule();
-				var home = host.Device.CurrentActivity;
 				var token = AppData.AuthToken;
 
+				// A first try without network fails; the retry signs in once.
+				host.Device.Network(false);
+				host.Device.Tap("logout_login_btn");
+				host.Device.Press("Okay");
+				Until(() => host.Device.Screen().Contains("Please retry to sign out."));
+				host.Device.Press("Okay");
+				host.Device.Network(true);
+				var home = host.Device.CurrentActivity;
 				Assert.Contains("dialog: \"Refreshing Login\"", host.Device.Tap("logout_login_btn"));
 				host.Device.Press("Okay");
 

@@ -53,14 +53,17 @@ namespace galbevan.mobile3.tests
 				Assert.Contains("\"Message sent\"", d.Pick("cannedMessageList", 2));
 				d.Press("Okay");
 				d.Tap("send_message");
+				Assert.Contains("\"Message sent\"", d.Pick("cannedMessageList", 2));
+				d.Press("Okay");
+				d.Tap("send_message");
 				d.Type("txtMessage", "Running five minutes late");
 				var screen = d.Tap("send");
 				Assert.Contains("\"Message sent\"", screen);
-				Assert.Contains("1: Passenger not ready", screen);
-				Assert.Contains("2: Running five minutes late", screen);
+				Assert.Contains("2: Passenger not ready", screen);
+				Assert.Contains("3: Running five minutes late", screen);
 				Assert.Contains("[txtMessage] EditText \"\"", screen);
-				Assert.Equal(new[] { "Passenger not ready", "Running five minutes late" }, AppData.ScheduleVM.MessageQueue.Where(m => m.WasOutgoingMessage).Select(m => m.Message));
-				Assert.Equal(new[] { "Passenger not ready", "Running five minutes late" }, Server.DriverMessages.Where(m => m.RunId == 4101).Select(m => m.MessageText));
+				Assert.Equal(new[] { "Passenger not ready", "Passenger not ready", "Running five minutes late" }, AppData.ScheduleVM.MessageQueue.Where(m => m.WasOutgoingMessage).Select(m => m.Message));
+				Assert.Equal(new[] { "Passenger not ready", "Passenger not ready", "Running five minutes late" }, Server.DriverMessages.Where(m => m.RunId == 4101).Select(m => m.MessageText));
 			}
 		}
 
@@ -104,13 +107,17 @@ namespace galbevan.mobile3.tests
 		{
 			using (var host = new AppHost())
 			{
+				// An earlier shift today, at the server.
+				var log = Server.Clients[0].Employees.First(e => e.EmployeeId == 501).Log;
+				log.Add(new galbevan.mobile3.server.ActionEvent { Type = galbevan.mobile3.server.ActionType.BeginShift, MessageDateTime = DateTime.UtcNow.AddSeconds(-20).Ticks });
+				log.Add(new galbevan.mobile3.server.ActionEvent { Type = galbevan.mobile3.server.ActionType.FinishShift, MessageDateTime = DateTime.UtcNow.AddSeconds(-10).Ticks });
 				Home(host);
 				var d = host.Device;
 				d.Tap("showTimekeeping_btn");
 				Func<string, string> press = id => { TimekeepingData.TimeOfLastClick = DateTime.MinValue; return d.Tap(id); };
 				Assert.Contains("Enter odometer reading", press("toggle_shift_btn"));
 				d.Input("1000");
-				Assert.Contains("0: Began shift at", d.Press("Save"));
+				Assert.Matches("0: Began shift at .*\n  1: Finished shift at .*\n  2: Began shift at", d.Press("Save"));
 				TimekeepingData.ShiftBeganTime = DateTime.UtcNow.AddHours(-1);
 				Assert.Contains("[toggle_shift_btn] Button \"Finish Shift of 1:00:0", d.Wait(1.2));
 				Assert.Contains("0: Started break at", press("toggle_break_btn"));
@@ -125,11 +132,10 @@ namespace galbevan.mobile3.tests
 				Assert.False(TimekeepingData.IsOnShift);
 				TimekeepingData.TimeOfLastClick = DateTime.MinValue;
 
-				var log = Server.Clients[0].Employees.First(e => e.EmployeeId == 501).Log;
 				for (int i = 0; i < 50; i++)
 					SharedTimerLogic.OnTick(this);
-				Until(host, () => log.Count == 4);
-				Assert.Equal(new[] { "BeginShift", "StartBreak", "EndBreak", "FinishShift" }, log.OrderBy(a => a.MessageDateTime).Select(a => a.Type.ToString()));
+				Until(host, () => log.Count == 6);
+				Assert.Equal(new[] { "BeginShift", "StartBreak", "EndBreak", "FinishShift" }, log.OrderBy(a => a.MessageDateTime).Skip(2).Select(a => a.Type.ToString()));
 			}
 		}
 

@@ -151,6 +151,7 @@ namespace galbevan.mobile3.tests
 				Assert.Contains("[auth_token] TextView \"AuthToken: " + AppData.AuthToken, troubleshoot);
 				host.Device.Press("Okay");
 				host.Device.Menu("homemenu");
+				Assert.Contains("menu: homemenu \"Home\", menu_indicate_disconnect \"Error\"", host.Device.Tap("showMessages_btn"));
 
 				var again = DispatchServer.Start(AppHost.BaseUrl);
 				try
@@ -158,7 +159,7 @@ namespace galbevan.mobile3.tests
 					Server(s => s.Sessions[AppData.AuthToken] = s.Clients[0].Employees.First(e => e.EmployeeId == 502));
 					Sync();
 					Until(host, () => host.Device.Screen().Contains("actionbar: blue"));
-					Assert.DoesNotContain("action_info", host.Device.Screen());
+					Assert.DoesNotContain("menu_indicate_disconnect", host.Device.Screen());
 				}
 				finally
 				{

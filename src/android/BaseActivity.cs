@@ -51,6 +51,10 @@ namespace galbevan.mobile3.android
                         case "ScheduleDifference":
                             MyNotification.ScheduleDifference(this, AppData.ScheduleVM, this is ScheduleDifferencesActivity);
                             break;
+                        case "IndicateError":
+                            // These screens set up and run their indicator in OnCreateOptionsMenu.
+                            InvalidateOptionsMenu();
+                            break;
                     }
                 }
             }

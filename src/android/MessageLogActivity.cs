@@ -170,7 +170,8 @@ namespace galbevan.mobile3.android
         /// <summary>
         /// The view and write buttons switch between the list and the editor. Send sends the typed
         /// text; picking a canned message sends it at once, while the placeholder at position 0 is
-        /// never sent. A sent message clears the editor and shows the updated list.
+        /// never sent. A sent message clears the editor, puts the picker back on the placeholder and
+        /// shows the updated list.
         /// </summary>
         public async void ControlsHandler(Object sender, EventArgs args)
         {
@@ -179,6 +180,7 @@ namespace galbevan.mobile3.android
                 Action clearMessageBox = () =>
                 {
                     this.txtMessage.Text = string.Empty;
+                    this.cannedMessageList.SetSelection(0);
                     this.dataSource = new MessageLogDataSource((this).LayoutInflater, VM.MessageQueue.ToArray());
                     this.MessageConvoList.Adapter = this.dataSource;
                     this.ToggleLayout(false);

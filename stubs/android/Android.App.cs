@@ -56,6 +56,14 @@ namespace Android.App
 		public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
+		/// <summary>The options menu is built again through OnCreateOptionsMenu, on the UI thread.</summary>
+		public void InvalidateOptionsMenu() => RunOnUiThread(() =>
+		{
+			if (IsDestroyed) return;
+			var menu = new Android.Views.Menu();
+			OptionsMenu = OnCreateOptionsMenu(menu) ? menu : null;
+		});
+
 		public void SetContentView(int layoutResID)
 		{
 			Content = new ContentFrame(this);

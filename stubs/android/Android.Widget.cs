@@ -197,7 +197,7 @@ namespace Android.Widget
 		internal void PerformItemLongClick(int position) => ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(position));
 
 		/// <summary>Selects a position; listeners hear of it when it changes.</summary>
-		internal void SetSelection(int position)
+		public void SetSelection(int position)
 		{
 			if (position == SelectedItemPosition) return;
 			SelectedItemPosition = position;

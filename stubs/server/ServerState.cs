@@ -211,8 +211,10 @@ public class ServerState
 		return events;
 	}
 
+	// Newest first: the app puts each new entry at the top of the log it shows.
 	List<ActionEvent> TodaysLog(Employee e) =>
-		e.Log.Where(a => new DateTime(a.MessageDateTime, DateTimeKind.Utc).ToLocalTime().Date == DateTime.Today).ToList();
+		e.Log.Where(a => new DateTime(a.MessageDateTime, DateTimeKind.Utc).ToLocalTime().Date == DateTime.Today)
+			.OrderByDescending(a => a.MessageDateTime).ToList();
 
 	Notice Queue(Run run, string text, bool isScheduleChange)
 	{
