@@ -72,9 +72,7 @@ namespace galbevan.mobile3.shared
 						else
 						{
 							// Clearing all three stops them firing on a later login.
-							MessageBus.Default.Clear("BeforeLogIn");
-							MessageBus.Default.Clear("BeforeTodaysSchedule");
-							MessageBus.Default.Clear("BeforeFinishRefresh");
+							ClearRefreshChain();
 							redirectToLoginScreen("Error: Missing Requirements for Refresh Login",
 							                      "Please login manually to resolve detected issues.");
 						}
@@ -87,14 +85,22 @@ namespace galbevan.mobile3.shared
 					EventAction = (se, sa) =>
 					{
 						// End of a completed chain: remove all three handlers.
-						MessageBus.Default.Clear("BeforeLogIn");
-						MessageBus.Default.Clear("BeforeTodaysSchedule");
-						MessageBus.Default.Clear("BeforeFinishRefresh");
+						ClearRefreshChain();
 					}
 				});
 
 			// All handlers must be registered before this call.
 			logout(true);
+		}
+
+		/// <summary>
+		/// Removes the three handlers that LogOutLogIn registers.
+		/// </summary>
+		public static void ClearRefreshChain()
+		{
+			MessageBus.Default.Clear("BeforeLogIn");
+			MessageBus.Default.Clear("BeforeTodaysSchedule");
+			MessageBus.Default.Clear("BeforeFinishRefresh");
 		}
 
 		public static void ErrorMessage(LoginViewModel VM, Action<string, string> showMessage)

@@ -61,9 +61,7 @@ namespace galbevan.mobile3.shared
       {
         // A failed report leaves all app data in place so the driver can retry; a refresh login's
         // chain is cleared so that neither a retry nor a plain logout fires the one left behind.
-        MessageBus.Default.Clear("BeforeLogIn");
-        MessageBus.Default.Clear("BeforeTodaysSchedule");
-        MessageBus.Default.Clear("BeforeFinishRefresh");
+        SharedLoginViews.ClearRefreshChain();
         showMessage("Error", "Please retry to sign out. The internet connection prevented us from reporting your work.");
         isLoading(false);
       }

@@ -57,12 +57,14 @@ namespace Android.App
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
 		/// <summary>The options menu is built again through OnCreateOptionsMenu, on the UI thread.</summary>
-		public void InvalidateOptionsMenu() => RunOnUiThread(() =>
+		public void InvalidateOptionsMenu() => RunOnUiThread(() => { if (!IsDestroyed) CreateOptionsMenu(); });
+
+		/// <summary>Builds the options menu through OnCreateOptionsMenu; none is shown if it returns false.</summary>
+		internal void CreateOptionsMenu()
 		{
-			if (IsDestroyed) return;
 			var menu = new Android.Views.Menu();
 			OptionsMenu = OnCreateOptionsMenu(menu) ? menu : null;
-		});
+		}
 
 		public void SetContentView(int layoutResID)
 		{
