@@ -24,12 +24,12 @@ namespace galbevan.mobile3.tests
 			Assert.Contains("HomeActivity", host.Device.Screen());
 		}
 
-		static string Png(string dir)
+		static string Png(string dir, int height = 30)
 		{
-			var pixels = Enumerable.Range(0, 40 * 30 * 3).Select(i => (byte)(i * 7)).ToArray();
-			var file = Path.Combine(dir, "photo.png");
+			var pixels = Enumerable.Range(0, 40 * height * 3).Select(i => (byte)(i * 7)).ToArray();
+			var file = Path.Combine(dir, "photo" + height + ".png");
 			using (var stream = File.Create(file))
-				new StbImageWriteSharp.ImageWriter().WritePng(pixels, 40, 30, StbImageWriteSharp.ColorComponents.RedGreenBlue, stream);
+				new StbImageWriteSharp.ImageWriter().WritePng(pixels, 40, height, StbImageWriteSharp.ColorComponents.RedGreenBlue, stream);
 			return file;
 		}
 
@@ -99,6 +99,26 @@ namespace galbevan.mobile3.tests
 				var image = StbImageSharp.ImageResult.FromMemory(picture.Bytes);
 				Assert.Equal(1200, image.Width);
 				Assert.Equal(900, image.Height);
+
+				// After a failed upload, the next photo is the one sent.
+				d.Press("Okay");
+				d.Tap("addDriverPicture");
+				d.Photo(Png(host.Data));
+				AppHost.StopServer();
+				Assert.Contains("\"There was an issue uploading the image\"", d.Tap("savePicture"));
+				d.Press("Okay");
+				var again = galbevan.mobile3.server.DispatchServer.Start(AppHost.BaseUrl);
+				try
+				{
+					d.Tap("addDriverPicture");
+					Assert.Contains("[imageView1] ImageView <bitmap 1200x600>", d.Photo(Png(host.Data, 20)));
+					Assert.Contains("\"Image has been uploaded\"", d.Tap("savePicture"));
+					Assert.Equal(600, StbImageSharp.ImageResult.FromMemory(Assert.Single(Server.Pictures).Bytes).Height);
+				}
+				finally
+				{
+					again.StopAsync().Wait();
+				}
 			}
 		}
 

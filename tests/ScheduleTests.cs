@@ -220,7 +220,7 @@ namespace galbevan.mobile3.tests
 		}
 
 		[Fact]
-		public void OdometerIsCopiedToTheLeadingEventsAtTheSameTimeAndPlace()
+		public void OdometerIsCopiedToEveryEventAtTheSameTimeAndPlace()
 		{
 			using (new AppHost(false))
 			{
@@ -229,7 +229,7 @@ namespace galbevan.mobile3.tests
 				var near = at(39.8001, -89.6001, "8:00");
 				var later = at(39.8, -89.6, "8:30");
 				var afterGap = at(39.8, -89.6, "8:00");
-				AppData.ScheduleVM = new ScheduleViewModel { DriverSchedule = new RunInfo { Events = new List<ScheduleEvent> { selected, near, later, afterGap } } };
+				AppData.ScheduleVM = new ScheduleViewModel { DriverSchedule = new RunInfo { Events = new List<ScheduleEvent> { later, selected, near, afterGap } } };
 				AppData.ScheduleVM.SelectedEvent = selected;
 				var shown = new List<string>();
 				Action<string> enter = text => SharedEventDetailView.WrapOnOdometer((title, onOdometer) => onOdometer(AppData.ScheduleVM, text, (t, b) => shown.Add(t)), AppData.ScheduleVM);
@@ -238,7 +238,7 @@ namespace galbevan.mobile3.tests
 				Assert.Equal(new[] { "Invalid Odometer" }, shown);
 				enter("");
 				enter("4321");
-				Assert.Equal(new[] { 4321, 4321, 0, 0 }, AppData.ScheduleVM.ScheduleCollection.Select(e => e.Odometer));
+				Assert.Equal(new[] { 0, 4321, 4321, 4321 }, AppData.ScheduleVM.ScheduleCollection.Select(e => e.Odometer));
 				Assert.Single(shown);
 				Assert.False(SharedEventDetailView.IsSameTimePlace(at(0.0005, 0, "8:00"), at(0.0005, 0, "8:00")));
 			}

@@ -80,6 +80,23 @@ namespace galbevan.mobile3.tests
 				host.Device.Pick("loginSpinner", 1);
 				host.Device.Type("run", "101");
 				host.Device.Type("vehicle", "12");
+				// Whatever the hour, one of these zones is late or early enough in its day for a
+				// minimum counted from local time as if it were UTC to fall on another day.
+				foreach (var zone in new[] { "Etc/GMT-14", "Etc/GMT+12", "Etc/GMT+6" })
+				{
+					Environment.SetEnvironmentVariable("TZ", zone);
+					TimeZoneInfo.ClearCachedData();
+					try
+					{
+						Assert.Contains("(min " + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd") + ")", host.Device.Tap("scheduleLogin_btn"));
+						host.Device.Back();
+					}
+					finally
+					{
+						Environment.SetEnvironmentVariable("TZ", null);
+						TimeZoneInfo.ClearCachedData();
+					}
+				}
 				Assert.Contains("date picker:", host.Device.Tap("scheduleLogin_btn"));
 
 				var home = host.Device.Date(DateTime.Today.AddDays(1));

@@ -137,6 +137,33 @@ namespace galbevan.mobile3.tests
 		}
 
 		[Fact]
+		public void J17_ChangesOpenedBeforeTheyArriveShowOnReturnFromTroubleshoot()
+		{
+			using (var host = Run102())
+			{
+				MyNotification.BackgroundNotification(NotificationType.ScheduleChange, null);
+				Assert.Contains("Data is syncing... Please wait.", host.Device.Notification(0));
+				host.Device.Press("Okay");
+				var test = SharedTestHelpers.TestService;
+				var unscheduled = test.GetUnscheduledTrips(new GetUnscheduledTripsMessage { SVClientId = 7 }).Result;
+				SharedTestHelpers.UnscheduleTrips(test, AppData.LoginVM.LoginObject, unscheduled, AppData.ScheduleVM.ScheduleCollection.Where(e => e.ServiceId == 2003).ToList(), Assert.True);
+				Sync();
+				Until(host, () => host.Device.Screen().Contains("\"The schedule has been updated\""));
+				host.Device.Press("Okay");
+
+				AppHost.StopServer();
+				Sync();
+				Until(host, () => host.Device.Screen().Contains("actionbar: red"));
+				Assert.Contains("== TroubleshootActivity", host.Device.Menu("menu_item_error"));
+				host.Device.Press("Okay");
+				var changes = host.Device.Back();
+				Assert.Contains("== ScheduleDifferencesActivity", changes);
+				Assert.Contains("0: Deleted | 9:00 AM | Evelyn Hart", changes);
+				Assert.DoesNotContain("Data is syncing", changes);
+			}
+		}
+
+		[Fact]
 		public void J18_FailedSyncTurnsBarRedOpensTroubleshootAndGoodSyncClears()
 		{
 			using (var host = Run102())

@@ -575,10 +575,10 @@ namespace galbevan.mobile3.android
         }
         public static void PlaySoundFile(this Activity sender, int resourceId)
         {
-            using (Android.Media.MediaPlayer Player = Android.Media.MediaPlayer.Create(Application.Context, resourceId))
-            {
-                Player.Start();
-            }
+            Android.Media.MediaPlayer Player = Android.Media.MediaPlayer.Create(Application.Context, resourceId);
+            // Released when the sound has played to its end.
+            Player.Completion += (s, e) => Player.Release();
+            Player.Start();
         }
         public static void NavigateActivity<T>(this Activity context, bool finish) where T : Activity
         {
@@ -738,9 +738,10 @@ namespace galbevan.mobile3.android
             // An empty Address1 still leaves its separating space in the label.
             var address = $"{VM.SelectedEvent.Address} {VM.SelectedEvent.Address1}, {VM.SelectedEvent.City}, {VM.SelectedEvent.State} {VM.SelectedEvent.Zip}";
             // For latitude 40.1, longitude -75.2 and a stop at 12 Main St, Town, PA 19000 with
-            // Address1 empty, the URI is "geo:40.1,-75.2?q=40.1,-75.2(12 Main St , Town, PA
-            // 19000)&mode=d". The parenthesised part is the pin label.
-            var mapLatLng = $"?q={VM.SelectedEvent.Latitude + "," + VM.SelectedEvent.Longitude}({address})&mode=d";
+            // Address1 empty, the URI is "geo:40.1,-75.2?q=40.1,-75.2(12%20Main%20St%20%2C%20Town%2C%20PA%20
+            // 19000)&mode=d". The parenthesised part is the pin label, escaped so that a "#" or "&"
+            // in the address stays in it.
+            var mapLatLng = $"?q={VM.SelectedEvent.Latitude + "," + VM.SelectedEvent.Longitude}({System.Uri.EscapeDataString(address)})&mode=d";
             var geoMapUri = Android.Net.Uri.Parse(geoUri + mapLatLng);
             var mapIntent = new Intent(Intent.ActionView, geoMapUri);
             context.StartActivity(mapIntent);

@@ -31,8 +31,9 @@ namespace galbevan.mobile3.android
 
             if (disposing)
             {
-                binder.Dispose();
-                locClient.Dispose();
+                ServiceTimer?.Dispose();
+                binder?.Dispose();
+                locClient?.Dispose();
             }
 
             disposed = true;
@@ -48,6 +49,9 @@ namespace galbevan.mobile3.android
                     ActivityBridge.FinishedLoading(this);
                     ActivityBridge.FinishedLoading = null;
                 }
+
+                if (ServiceTimer != null)
+                    UnHookTimer();
 
                 locClient = new LocationClient(Android.App.Application.Context, this, this);
                 locClient.Connect();

@@ -209,9 +209,11 @@ namespace galbevan.mobile3.android
                 try
                 {
                     var uri = Android.Net.Uri.WithAppendedPath(SharedContentProvider.CONTENT_URI, SharedContentProvider.KEYCHAIN_PATH);
-                    var cursor = act.ContentResolver.Query(uri, null, null, null, null);
-                    cursor.MoveToLast();
-                    return new Keychain { Username = cursor.GetString(cursor.GetColumnIndex("username")), Password = cursor.GetString(cursor.GetColumnIndex("password")) };
+                    using (var cursor = act.ContentResolver.Query(uri, null, null, null, null))
+                    {
+                        cursor.MoveToLast();
+                        return new Keychain { Username = cursor.GetString(cursor.GetColumnIndex("username")), Password = cursor.GetString(cursor.GetColumnIndex("password")) };
+                    }
                 }
                 catch (Exception ex)
                 {

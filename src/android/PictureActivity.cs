@@ -173,30 +173,43 @@ namespace galbevan.mobile3.android
             }
             var x = data.GetMediaFileExtraAsync(this).ContinueWith(t =>
             {
-                BitmapFactory.Options options = new BitmapFactory.Options();
-                using (Bitmap imageBitmap2 = BitmapFactory.DecodeFile(t.Result.Path, options))
+                try
                 {
-                    ExifInterface exif = new ExifInterface(t.Result.Path);
-                    string orientation = exif.GetAttribute(ExifInterface.TagOrientation);
-                    // Width is fixed at 1200 and height keeps the aspect ratio. The multiplication
-                    // comes before the integer division so precision is not lost, e.g. 4000x3000
-                    // gives 1200x900.
-                    Bitmap bitmap = Bitmap.CreateScaledBitmap(imageBitmap2, 1200, (1200 * imageBitmap2.Height) / imageBitmap2.Width, false);
-                    Matrix matrix = new Matrix();
-                    // The EXIF orientation is read as a string, so it is compared with the enum's
-                    // numeric value as text. Any other orientation leaves the matrix as identity.
-                    if (orientation == ((int)Orientation.Rotate90).ToString())
+                    BitmapFactory.Options options = new BitmapFactory.Options();
+                    using (Bitmap imageBitmap2 = BitmapFactory.DecodeFile(t.Result.Path, options))
                     {
-                        matrix.PostRotate(90);
+                        ExifInterface exif = new ExifInterface(t.Result.Path);
+                        string orientation = exif.GetAttribute(ExifInterface.TagOrientation);
+                        // Width is fixed at 1200 and height keeps the aspect ratio. The multiplication
+                        // comes before the integer division so precision is not lost, e.g. 4000x3000
+                        // gives 1200x900.
+                        Bitmap bitmap = Bitmap.CreateScaledBitmap(imageBitmap2, 1200, (1200 * imageBitmap2.Height) / imageBitmap2.Width, false);
+                        Matrix matrix = new Matrix();
+                        // The EXIF orientation is read as a string, so it is compared with the enum's
+                        // numeric value as text. Any other orientation leaves the matrix as identity.
+                        if (orientation == ((int)Orientation.Rotate90).ToString())
+                        {
+                            matrix.PostRotate(90);
+                        }
+                        else if (orientation == ((int)Orientation.Rotate270).ToString())
+                        {
+                            matrix.PostRotate(270);
+                        }
+                        var previous = imageBitmap;
+                        // For 90 and 270 the rotation swaps width and height. Filtering smooths the
+                        // rotated pixels.
+                        imageBitmap = Bitmap.CreateBitmap(bitmap, 0, 0, bitmap.Width, bitmap.Height, matrix, true);
+                        imageString = null;
+                        imageView.SetImageBitmap(imageBitmap);
+                        if (bitmap != imageBitmap)
+                            bitmap.Dispose();
+                        previous?.Dispose();
                     }
-                    else if (orientation == ((int)Orientation.Rotate270).ToString())
-                    {
-                        matrix.PostRotate(270);
-                    }
-                    // For 90 and 270 the rotation swaps width and height. Filtering smooths the
-                    // rotated pixels.
-                    imageBitmap = Bitmap.CreateBitmap(bitmap, 0, 0, bitmap.Width, bitmap.Height, matrix, true);
-                    imageView.SetImageBitmap(imageBitmap);
+                }
+                catch (Exception ex)
+                {
+                    Insightful.Report(ex);
+                    this.ShowMessage2("Taking photo", "The picture could not be read.");
                 }
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }

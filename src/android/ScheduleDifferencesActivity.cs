@@ -28,8 +28,8 @@ namespace galbevan.mobile3.android
 		{
 			get
 			{
-				// The adapter is built once and then cached, so items that arrive later do not
-				// show until it is replaced.
+				// The adapter is built once and then cached; OnResume drops it once the awaited
+				// difference has arrived.
 				if (dataSource == null)
 				{
 					// A missing comparison gives an empty list rather than a null item array.
@@ -124,6 +124,12 @@ namespace galbevan.mobile3.android
 				{
 					dataInProgress = true;
 					header_tv.Text = "Data is syncing... Please wait.";
+				}
+				else if (dataInProgress)
+				{
+					dataInProgress = false;
+					header_tv.Text = "";
+					DataSource = null;
 				}
 
 				lstScheduleChanges.Adapter = DataSource;

@@ -207,13 +207,12 @@ namespace galbevan.mobile3.android
                 txtAddress.Text = item.Address;
 
                 if (!String.IsNullOrWhiteSpace(item.Address1) && txtAddress1 != null)
-                    txtAddress1.Text = item.Address1;
-                else
                 {
-                    var parent = (ViewGroup)txtAddress1.Parent;
-                    if (parent != null)
-                        parent.RemoveView(txtAddress1);
+                    txtAddress1.Text = item.Address1;
+                    txtAddress1.Visibility = ViewStates.Visible;
                 }
+                else
+                    txtAddress1.Visibility = ViewStates.Gone;
                 EventCity.Text = item.City;
                 EventState.Text = item.State;
             }

@@ -96,8 +96,9 @@ namespace galbevan.mobile3.android
 				Agreement = string.IsNullOrEmpty(Agreement) ? SharedSignatureViews.Agreement(ActionType, VM) : Agreement;
 				this.Title = SignatureCaptionText(ActionType, VM);
 
-				// A new pad is created and added on every resume, so returning to this screen
+				// A new pad replaces the last one on every resume, so returning to this screen
 				// starts with an empty signature.
+				((ViewGroup)signature?.Parent)?.RemoveView(signature);
 				signature = new SignaturePadView(this);
 
 				signature.Caption.Text = SignatureCaptionText(ActionType, VM);

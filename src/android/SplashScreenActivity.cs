@@ -23,6 +23,7 @@ namespace galbevan.mobile3.android
             }
             catch (Exception ex)
             {
+                shared.Insightful.Report(ex);
             }
         }
     }

@@ -55,7 +55,7 @@ namespace galbevan.mobile3.android
                 return;
 
             if (disposing)
-                Binder.Dispose();
+                Binder?.Dispose();
 
             disposed = true;
             base.Dispose(disposing);

@@ -50,8 +50,8 @@ namespace galbevan.mobile3.shared
 		static object m_Locker = new object ();
 
 		/// <summary>
-		/// The predicate is checked again inside the lock, so threads that waited don't open the
-		/// database a second time.
+		/// The predicate is checked again inside the lock on the current connection, so threads that
+		/// waited don't open the database a second time.
 		/// </summary>
 		public void ReInit(MediConnectionManager instance, Func<MediConnectionManager, bool> predicate, string tracker)
 		{
@@ -61,7 +61,7 @@ namespace galbevan.mobile3.shared
 					m_Locker = new object ();
 				lock (m_Locker)
 				{
-					if (predicate (instance))
+					if (predicate (m_Data))
 					{
 						Insightful.Track (tracker);
 						Init ();

@@ -21,11 +21,9 @@ namespace galbevan.mobile3.shared
         public static byte[] ResizeImageAndroid(byte[] imageData, float width, float height)
         {
             // Load the bitmap
-            Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
-
+            using (Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length))
             // Resize the bitmap
-            Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)width, (int)height, false);
-
+            using (Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)width, (int)height, false))
             // Save the resized bitmap to a new Byte array
 
             using (System.IO.MemoryStream ms = new System.IO.MemoryStream())

@@ -16,10 +16,11 @@ namespace galbevan.mobile3.shared
     /// </summary>
     public class LocalStorageService
     {
-		object _lockFiles;
+		object _lockFiles = new object ();
 
 		/// <summary>
-		/// Created on first use, so a null lock object never reaches a lock statement.
+		/// Created with the service, and again should it be set to null, so a null lock object
+		/// never reaches a lock statement.
 		/// </summary>
 		object lockFiles
 		{

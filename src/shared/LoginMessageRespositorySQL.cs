@@ -25,7 +25,11 @@ namespace galbevan.mobile3.shared
                 {
                     return db.Table<LoginMessage>().ToList().FirstOrDefault();
                 }
-                catch { return null; }
+                catch (Exception ex)
+                {
+                    Insightful.Report(ex);
+                    return null;
+                }
             });
 
             return ret;

@@ -238,7 +238,7 @@ namespace galbevan.mobile3.shared
                         // InspectionLogin read it, so they need a login first.
                         LoginObject = msg.PopulateFromLoginResponse(response);
 
-                        AppData.PersistLoginViewModel();
+                        await AppData.PersistLoginViewModel();
 
                         AppData.SetStoredBool("IsLoggedIn", true);
 
@@ -268,6 +268,7 @@ namespace galbevan.mobile3.shared
             {
                 isLoading(false);
                 Insightful.Report(e);
+                showMessage2("Error", "There was an issue signing in.");
             }
         }
 

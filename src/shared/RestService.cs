@@ -117,6 +117,9 @@ namespace galbevan.mobile3.shared
             else
             {
                 Type type = o.GetType();
+                // Values such as DateTime hold no responses, and DateTime.Date is a DateTime again.
+                if (type.IsValueType)
+                    return new List<T>();
 
                 PropertyInfo[] propertyInfos = type.GetProperties();
 

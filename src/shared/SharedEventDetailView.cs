@@ -22,9 +22,8 @@ namespace galbevan.mobile3.shared
 				(ticks) =>
 				{
 					var timeSpan = TimeSpan.FromTicks(ticks);
-					// Only the hours component is printed, so totals of 24 hours or more lose
-					// whole days: 25h10m shows as 01:10.
-					return timeSpan.ToString(@"hh\:mm");
+					// Whole hours, so totals of 24 hours or more keep their days: 25h10m shows as 25:10.
+					return ((int)timeSpan.TotalHours).ToString("00") + timeSpan.ToString(@"\:mm");
 				};
 
 			// Seed is a synthetic FinishShift at the current time with zero totals, so an open
@@ -313,15 +312,14 @@ namespace galbevan.mobile3.shared
 		}
 
 		/// <summary>
-		/// Mutates only the leading run of the schedule, stopping at the first item that is neither
-		/// the selected event (compared by reference) nor at its time and place. A later match is
-		/// never reached, and if the first item fails, nothing changes.
+		/// Mutates every item of the schedule that is the selected event (compared by reference) or
+		/// at its time and place, wherever it stands.
 		/// </summary>
 		public static void SameTimePlaceMutation(Action<ScheduleEvent> mutation)
 		{
 			AppData.ScheduleVM
 				.ScheduleCollection
-				.TakeWhile(
+				.Where(
 					item => (object)item == (object)AppData.ScheduleVM.SelectedEvent ||
 					IsSameTimePlace(item, AppData.ScheduleVM.SelectedEvent))
 				.ToList()

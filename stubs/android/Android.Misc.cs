@@ -179,7 +179,14 @@ namespace Android.Media
 			var name = Device.Current.Res.Name("Raw", resid);
 			return name == null ? null : new MediaPlayer(name);
 		}
-		public void Start() => Device.Current.Write("sound: " + name);
+		public event EventHandler Completion;
+		/// <summary>The sound is written to the log and has then played to its end.</summary>
+		public void Start()
+		{
+			Device.Current.Write("sound: " + name);
+			Completion?.Invoke(this, EventArgs.Empty);
+		}
+		public void Release() { }
 	}
 
 	/// <summary>Reads the orientation tag of a JPEG's EXIF block.</summary>
