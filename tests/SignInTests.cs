@@ -82,6 +82,7 @@ namespace galbevan.mobile3.tests
 				host.Device.Type("vehicle", "12");
 				// Whatever the hour, one of these zones is late or early enough in its day for a
 				// minimum counted from local time as if it were UTC to fall on another day.
+				var localZone = Environment.GetEnvironmentVariable("TZ");
 				foreach (var zone in new[] { "Etc/GMT-14", "Etc/GMT+12", "Etc/GMT+6" })
 				{
 					Environment.SetEnvironmentVariable("TZ", zone);
@@ -93,7 +94,7 @@ namespace galbevan.mobile3.tests
 					}
 					finally
 					{
-						Environment.SetEnvironmentVariable("TZ", null);
+						Environment.SetEnvironmentVariable("TZ", localZone);
 						TimeZoneInfo.ClearCachedData();
 					}
 				}
