@@ -151,7 +151,7 @@ namespace galbevan.mobile3.tests
 			{
 				string Title(SharedSignatureViews.CallSite site, bool timekeeping, bool onShift, bool onBreak, params ScheduleEventType[] events)
 				{
-					TimekeepingData.Settings = new List<Setting1> { new Setting1 { Type = "AllowTimeKeeping", Value = timekeeping.ToString() } };
+					TimekeepingData.Settings = new List<Setting> { new Setting { Type = "AllowTimeKeeping", Value = timekeeping.ToString() } };
 					TimekeepingData.IsOnShift = onShift;
 					TimekeepingData.IsOnBreak = onBreak;
 					AppData.ScheduleVM = new ScheduleViewModel { ScheduleCollection = events.Select(t => new ScheduleEvent { EventType = t }).ToList() };

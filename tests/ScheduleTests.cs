@@ -193,9 +193,9 @@ namespace galbevan.mobile3.tests
 				AppData.ScheduleVM = new ScheduleViewModel { DriverSchedule = new RunInfo { Events = new List<ScheduleEvent> { new ScheduleEvent { ServiceId = 1 } } } };
 				TimekeepingData.IsOnShift = TimekeepingData.IsOnBreak = false;
 
-				TimekeepingData.Settings = new List<Setting1>();
+				TimekeepingData.Settings = new List<Setting>();
 				Assert.True(allowed(A.Arrive));
-				TimekeepingData.Settings = new List<Setting1> { new Setting1 { Type = "AllowTimeKeeping", Value = "true" } };
+				TimekeepingData.Settings = new List<Setting> { new Setting { Type = "AllowTimeKeeping", Value = "true" } };
 				Assert.True(allowed(A.BeginShift));
 				Assert.True(allowed(A.Address));
 				Assert.False(allowed(A.Arrive));
@@ -215,7 +215,7 @@ namespace galbevan.mobile3.tests
 				Assert.True(allowed(A.Perform));
 				Assert.Equal(2, shown.Count);
 				TimekeepingData.IsOnBreak = false;
-				TimekeepingData.Settings = new List<Setting1>();
+				TimekeepingData.Settings = new List<Setting>();
 			}
 		}
 

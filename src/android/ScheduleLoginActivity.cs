@@ -195,7 +195,7 @@ namespace galbevan.mobile3.android
                                 }
                             }
 
-                            if (await this.DoLoginToScheduleActivity(loginDestination, args, $"{LoginVM.New_String()} Route"))
+                            if (await this.DoLoginToScheduleActivity(loginDestination, args, $"{LoginVM.DisplayRunNumber()} Route"))
                             {
                                 var session = new SessionLogAdd {
                                     RunNumber = LoginVM.RunNumber,

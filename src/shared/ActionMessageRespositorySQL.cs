@@ -25,7 +25,7 @@ namespace galbevan.mobile3.shared
 			var count = await Task.Run (() =>
 				{
 					{
-						return db.Table<ActionMessage> ().ToList ().ToList ().Count;
+						return db.Table<ActionMessage> ().ToList ().Count;
 					}
 				});
 
@@ -69,8 +69,7 @@ namespace galbevan.mobile3.shared
 							plusPlus += "8";
 						}
 
-						var result = await AddOrUpdate(message);
-						return result;
+						return await AddOrUpdate(message);
 					}
 					else
 					{
@@ -215,20 +214,20 @@ namespace galbevan.mobile3.shared
 
 			var result = Task.Run (() =>
 				{
-					int newItem = 0;
+					int affectedMessage = 0;
 					{
 						// An Id of 0 marks a new row. Insert then fills in item.Id, and the events
 						// below are linked to that Id.
 						if (item.Id == 0) {
-							newItem = db.Insert (item);
+							affectedMessage = db.Insert (item);
 						} else {
-							newItem = db.Update (item);
+							affectedMessage = db.Update (item);
 						}
 					}
 
 					if (item.ActionEventList != null)
 					{
-						var activityInsertCount = 0;
+						var affectedEvents = 0;
 						foreach (var x in item.ActionEventList)
 						{
 							if (x == null)
@@ -241,7 +240,7 @@ namespace galbevan.mobile3.shared
 							if (x.Id == 0)
 							{
 								try {
-									activityInsertCount = activityInsertCount + db.Insert (x);
+									affectedEvents = affectedEvents + db.Insert (x);
 								}
 								catch {
 									Insightful.Track ("ActionMessageRepositorySQLAddOrUpdateInsertError");
@@ -250,7 +249,7 @@ namespace galbevan.mobile3.shared
 							else 
 							{
 								try {
-									activityInsertCount = activityInsertCount + db.Update (x);
+									affectedEvents = affectedEvents + db.Update (x);
 								}
 								catch {
 									Insightful.Track ("ActionMessageRepositorySQLAddOrUpdateUpdateError");
@@ -258,10 +257,10 @@ namespace galbevan.mobile3.shared
 							}
 						}
 
-						return newItem == 1 && item.ActionEventList.Count == activityInsertCount;
+						return affectedMessage == 1 && item.ActionEventList.Count == affectedEvents;
 					}
 
-					return newItem == 1;
+					return affectedMessage == 1;
 				});
 
 			return result;

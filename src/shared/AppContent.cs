@@ -63,8 +63,7 @@ namespace galbevan.mobile3.shared
             var numbersOnly = Regex.Replace(unformatted, @"[^\d]", "");
             Regex regex = new Regex(@".{10}$");
             Match match = regex.Match(numbersOnly);
-            var groups = Regex.Replace(match.Value, @"(\d{3})(\d{3})(\d{4})", "($1) $2-$3");
-            return groups;
+            return Regex.Replace(match.Value, @"(\d{3})(\d{3})(\d{4})", "($1) $2-$3");
         }
 
         private const string formatActionEventDateTime =     @"h:mm:ss tt";

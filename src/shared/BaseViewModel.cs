@@ -161,9 +161,9 @@ namespace galbevan.mobile3.shared
                             plusPlus += "5";
                             actionMessage.ActionEventList = actionMessage.ActionEventList.Take(5).ToList();// limit to only 5
                             plusPlus += "6";
-                            var s = await SyncAllOutstandingEvents(new List<ActionMessage>() { actionMessage }, new List<CoordinateEvent>());
+                            var actionResponse = await SyncAllOutstandingEvents(new List<ActionMessage>() { actionMessage }, new List<CoordinateEvent>());
                             plusPlus += "7";
-                            results.Add(s);
+                            results.Add(actionResponse);
                             plusPlus += "8";
                             actionMessage.ActionEventList = skipped;
                         }
@@ -173,10 +173,10 @@ namespace galbevan.mobile3.shared
                     plusPlus += "9";
                     // The coordinate record is keyed by employee id, as seeded in
                     // InitializeBaseSettings.
-                    var cME = await CoordinateMessageRespositorySQL.GetById(AppData.EmployeeId);
+                    var coordinateMessage = await CoordinateMessageRespositorySQL.GetById(AppData.EmployeeId);
                     plusPlus += "10";
                     // A missing record or a null list is treated as no coordinates to send.
-                    var tmpCoords = cME != null && cME.CoordinateEvents != null ? cME.CoordinateEvents : new List<CoordinateEvent>();
+                    var tmpCoords = coordinateMessage != null && coordinateMessage.CoordinateEvents != null ? coordinateMessage.CoordinateEvents : new List<CoordinateEvent>();
 
                     // If empty, just return otherwise normal process
                     plusPlus += "11";
@@ -193,9 +193,9 @@ namespace galbevan.mobile3.shared
                             // loop above, so coordinate batches go out with only the first
                             // message's header. With no action messages, SyncAllOutstandingEvents
                             // substitutes its own placeholder message.
-                            var results3 = await SyncAllOutstandingEvents(actionMessages.Take(1).ToList(), tmpCoords);
+                            var coordinateResponse = await SyncAllOutstandingEvents(actionMessages.Take(1).ToList(), tmpCoords);
                             plusPlus += "15";
-                            results.Add(results3);
+                            results.Add(coordinateResponse);
                             plusPlus += "16";
                             tmpCoords = skipped;
                         }
@@ -205,11 +205,11 @@ namespace galbevan.mobile3.shared
                     // A null result counts as a failure. With no actions and no coordinates,
                     // results is empty, so All returns true and the poll reports success without
                     // any post being made.
-                    var yada = results.All(A => A != null && A.serverResponse != null && A.serverResponse.IsSuccess);
+                    var allSucceeded = results.All(A => A != null && A.serverResponse != null && A.serverResponse.IsSuccess);
 
                     plusPlus += "18";
                     combined.serverResponse = new ServerResponse() {
-                        IsSuccess = yada,
+                        IsSuccess = allSucceeded,
                         Message = string.Join(" ", results.Select(A => {
                             if (A == null)
                                 return "Null response.";
@@ -262,7 +262,7 @@ namespace galbevan.mobile3.shared
                         await ActionMessageRespositorySQL.ClearEvents(combined.SavedActionEventIds.Select(x => new ActionEvent() { Id = x }).ToList());
 
                         plusPlus += "14";
-                        var r = await CoordinateMessageRespositorySQL.ClearEvents(combined.SavedCoordEventIds);
+                        var areCoordinatesCleared = await CoordinateMessageRespositorySQL.ClearEvents(combined.SavedCoordEventIds);
                         plusPlus += "15";
 
                         TroubleshootData.PostPollCoordinates = combined.SavedCoordEventIds;
@@ -277,7 +277,7 @@ namespace galbevan.mobile3.shared
                         plusPlus += "17";
                         // A failed coordinate clear is only tracked. Those coordinates remain
                         // stored and can be posted again on the next poll.
-                        if (!r)
+                        if (!areCoordinatesCleared)
                         {
                             plusPlus += "18";
                             Insightful.Track("ClearCoordinateEventsFailed"); // This might cause some kind of server confusion.
@@ -289,10 +289,10 @@ namespace galbevan.mobile3.shared
                             // Re-read after clearing, then filtered by the ids captured before
                             // sending. This leaves only events stored while the sync ran, which
                             // the returned schedules cannot reflect yet.
-                            var dw = await ActionMessageRespositorySQL.GetAll();
+                            var storedMessages = await ActionMessageRespositorySQL.GetAll();
 
                             // Events stored while the sync was running were not sent, so apply them to the returned schedules.
-                            List<ActionEvent> eventsDuringSync = dw.Select(A => A.ActionEventList).SelectMany(A => A).Where(A => !idsExpectedToBeSynced.Any(B => B == A.Id)).ToList();
+                            List<ActionEvent> eventsDuringSync = storedMessages.Select(A => A.ActionEventList).SelectMany(A => A).Where(A => !idsExpectedToBeSynced.Any(B => B == A.Id)).ToList();
 
                             plusPlus += "20";
                             eventsDuringSync.ForEach(action =>

@@ -65,8 +65,7 @@ namespace galbevan.mobile3.shared
 						// Parsing runs under the same lock that serialization uses in
 						// SaveIsolatedStorage.
 						lock (AppData.LockScheduleCollection) {
-							var result = JsonConvert.DeserializeObject<T> (data);
-							return result;
+							return JsonConvert.DeserializeObject<T> (data);
 						}
 					}
 				}
@@ -102,9 +101,9 @@ namespace galbevan.mobile3.shared
 										var isoStream = isoStore.OpenFile (contentName, FileMode.Open);
 										using (StreamReader reader = new StreamReader (isoStream))
 										{
-											var rBytes = reader.ReadToEnd ();
+											var json = reader.ReadToEnd ();
 											reader.Close ();
-											return JsonConvert.DeserializeObject<T> (rBytes);
+											return JsonConvert.DeserializeObject<T> (json);
 										}
 									}
 								}

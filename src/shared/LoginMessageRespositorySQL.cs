@@ -49,19 +49,19 @@ namespace galbevan.mobile3.shared
                 try
                 {
                     trackLog += "1";
-                    var logingId = db.Table<LoginIds>().ToList().FirstOrDefault(x => x.EmployeeId == employeeId);
+                    var loginIds = db.Table<LoginIds>().ToList().FirstOrDefault(x => x.EmployeeId == employeeId);
                     trackLog += "2";
-                    if (logingId != null)
+                    if (loginIds != null)
                     {
                         trackLog += "3";
-                        var tmpMsg = db.Table<LoginMessage>().ToList().FirstOrDefault(x => x.Id == logingId.LoginMessageId);
+                        var tmpMsg = db.Table<LoginMessage>().ToList().FirstOrDefault(x => x.Id == loginIds.LoginMessageId);
                         trackLog += "4";
                         if (tmpMsg != null)
                         {
                             trackLog += "5";
-                            tmpMsg.Ids = logingId;
+                            tmpMsg.Ids = loginIds;
                             trackLog += "6";
-                            tmpMsg.LoginSchedule = db.Table<ScheduleLogin>().ToList().FirstOrDefault(x => x.LoginMessageId == logingId.LoginMessageId);
+                            tmpMsg.LoginSchedule = db.Table<ScheduleLogin>().ToList().FirstOrDefault(x => x.LoginMessageId == loginIds.LoginMessageId);
                             // A login without a schedule counts as not found.
                             if (tmpMsg.LoginSchedule != null)
                             {
@@ -204,8 +204,7 @@ namespace galbevan.mobile3.shared
                 if (login != null)
                 {
                     login.ClearLogin();
-                    var ret2 = await AddOrUpdate(login, true);
-                    return ret2;
+                    return await AddOrUpdate(login, true);
                 }
                 return true;
             });

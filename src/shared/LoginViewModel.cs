@@ -292,7 +292,7 @@ namespace galbevan.mobile3.shared
             AppData.IsFutureSchedule = isFutureSchedule;
 
             // Defaults to today in UtcNow ticks, the same unit as a supplied forDate.
-            long unixDate = forDate != null ? forDate.Value : DateTime.UtcNow.Ticks;
+            long forDateTicks = forDate != null ? forDate.Value : DateTime.UtcNow.Ticks;
 
             if (ValidateScheduleInput(showMessage))
             {
@@ -301,7 +301,7 @@ namespace galbevan.mobile3.shared
                     VehicleName = VehicleInput,
                     RunName = RunInput,
                     Version = GulpReplaced.VersionBase,
-                    ForDate = unixDate
+                    ForDate = forDateTicks
                 };
 
                 LoginObject.IsAssistant = isAssistantLogin;
@@ -416,7 +416,7 @@ namespace galbevan.mobile3.shared
         /// <summary>
         /// The run number as shown to the driver, e.g. "12" in "12 Route".
         /// </summary>
-        public string New_String()
+        public string DisplayRunNumber()
         {
             return RunNumber;
         }
@@ -480,11 +480,11 @@ namespace galbevan.mobile3.shared
                 {
                     plusPlus += "2";
 
-                    var loginResponse = await Service.Logout(logoff);
+                    var isLoggedOffAtServer = await Service.Logout(logoff);
 
                     plusPlus += "3";
 
-                    if (loginResponse)
+                    if (isLoggedOffAtServer)
                     {
                         plusPlus += "4";
 
@@ -512,10 +512,10 @@ namespace galbevan.mobile3.shared
             }
             catch (Exception e)
             {
-                var ah = new Dictionary<string, string>();
-                ah.Add("plusPlus", plusPlus);
+                var extraData = new Dictionary<string, string>();
+                extraData.Add("plusPlus", plusPlus);
 
-                Insightful.Report(e, ah);
+                Insightful.Report(e, extraData);
             }
 
             return false;

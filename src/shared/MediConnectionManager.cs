@@ -36,8 +36,8 @@ namespace galbevan.mobile3.shared
 				{
 					// Reads a private field of the library by reflection. If the lookup fails, the
 					// connection is treated as open.
-					var propInfo = typeof(SQLite.SQLiteConnection).GetField ("_open", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-					return (bool)propInfo.GetValue(this);
+					var openField = typeof(SQLite.SQLiteConnection).GetField ("_open", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+					return (bool)openField.GetValue(this);
 				} catch (Exception ex) { Insightful.Report(ex); }
 				return true;
 			}

@@ -16,7 +16,7 @@ namespace galbevan.mobile3.shared
 		const int _dirNFrom = 338;
 		const int _dirNTo = 360;
 		const int _dirNFrom1 = 0;
-		const int _dirNto1 = 22;
+		const int _dirNTo1 = 22;
 		const int _dirNEFrom = 23;
 		const int _dirNETo = 67;
 		const int _dirEFrom = 68;
@@ -144,7 +144,7 @@ namespace galbevan.mobile3.shared
 			if (_dir == -1) {
 				return "";
 			}
-			else if ((_dir >= _dirNFrom && _dir <= _dirNTo) || (_dir >= _dirNFrom1 && _dir <= _dirNto1)) {
+			else if ((_dir >= _dirNFrom && _dir <= _dirNTo) || (_dir >= _dirNFrom1 && _dir <= _dirNTo1)) {
 				return "N";
 			}
 			else if (_dir >= _dirNEFrom && _dir <= _dirNETo) {

@@ -22,15 +22,10 @@ namespace galbevan.mobile3.shared
         /// </summary>
         private HttpClient GetClient(NetworkCredential credentials)
         {
-            HttpClient result = null;
-
             HttpClientHandler clientHandler = new HttpClientHandler();
             if (credentials != null)
                 clientHandler.Credentials = credentials;
-            result = new HttpClient(clientHandler);
-
-
-            return result;
+            return new HttpClient(clientHandler);
         }
 
         #region REST API methods
@@ -45,7 +40,7 @@ namespace galbevan.mobile3.shared
         {
             // The request runs on a pool thread. .Result blocks that thread, not the caller, and
             // Unwrap turns the nested task into the parsed result.
-            var result = await Task.Factory.StartNew(async () =>
+            return await Task.Factory.StartNew(async () =>
             {
                 using (var client = GetClient (null))
                 {
@@ -56,8 +51,6 @@ namespace galbevan.mobile3.shared
                     }
                 }
             }).Unwrap();
-
-            return result;
         }
 
         /// <summary>
@@ -69,7 +62,7 @@ namespace galbevan.mobile3.shared
         /// <returns></returns>
         public async Task<T> GetAsync<T>(string url, NetworkCredential credentials) where T : new ()
         {
-            var result = await Task.Factory.StartNew(async () =>
+            return await Task.Factory.StartNew(async () =>
             {
                 using (var client = GetClient (credentials))
                 {
@@ -80,8 +73,6 @@ namespace galbevan.mobile3.shared
                     }
                 }
             }).Unwrap();
-
-            return result;
         }
 
         /// <summary>
@@ -93,8 +84,8 @@ namespace galbevan.mobile3.shared
             try 
             {
                 var type = src.GetType ();
-                var xx = type.GetProperty (propName);
-                return xx.GetValue(src, null);
+                var property = type.GetProperty (propName);
+                return property.GetValue(src, null);
             }
             catch {
                 return null;
@@ -142,7 +133,7 @@ namespace galbevan.mobile3.shared
 
         public async Task<T> PostAsync<T>(string url, object obj, bool isTrack = false) where T : new ()
         {
-            var result = await Task.Factory.StartNew(async () =>
+            return await Task.Factory.StartNew(async () =>
             {
                 using (var client = GetClient (null))
                 {
@@ -186,13 +177,11 @@ namespace galbevan.mobile3.shared
                     }
                 }
             }).Unwrap();
-
-            return result;
         }
 
         public async Task<T> PutAsync<T>(string url, object obj, NetworkCredential credentials) where T : new ()
         {
-            var result = await Task.Factory.StartNew(async () =>
+            return await Task.Factory.StartNew(async () =>
             {
                 using (var client = GetClient (credentials))
                 {
@@ -205,13 +194,11 @@ namespace galbevan.mobile3.shared
                     }
                 }
             }).Unwrap();
-
-            return result;
         }
 
         public async Task<T> PutAsync<T>(string url, object obj) where T : new ()
         {
-            var result = await Task.Factory.StartNew(async () =>
+            return await Task.Factory.StartNew(async () =>
             {
                 using (var client = GetClient (null))
                 {
@@ -224,8 +211,6 @@ namespace galbevan.mobile3.shared
                     }
                 }
             }).Unwrap();
-
-            return result;
         }
 
         /// <summary>

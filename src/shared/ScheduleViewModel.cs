@@ -276,7 +276,7 @@ namespace galbevan.mobile3.shared
                 phone(EventDetailItem.Action.PickUpPhone, "Pickup Phone", e.PickUpPhone);
                 phone(EventDetailItem.Action.DropOffPhone, "Drop-off Phone", e.DropOffPhone);
 
-                var isFirst = (object)ScheduleCollection.FirstOrDefault() == (object)e;
+                var isFirst = ScheduleCollection.FirstOrDefault() == e;
                 if (!AppData.IsFutureSchedule && isFirst && !isTrip)
                 {
                     // Shift and break items share their names with the row actions.

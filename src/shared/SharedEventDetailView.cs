@@ -29,13 +29,13 @@ namespace galbevan.mobile3.shared
 			// Seed is a synthetic FinishShift at the current time with zero totals, so an open
 			// shift is measured up to now. An empty window returns this seed, giving 00:00 for
 			// both.
-			var identityTotalKey =
+			var seedTotal =
 				new Tuple<ActionEvent, long, long>(new ActionEvent {
 					MessageDateTime = DateTime.UtcNow.Ticks,
 					Type = ActionType.FinishShift
 				}, 0L, 0L);
 
-			Func<List<ActionEvent>, List<ActionEvent>> fromBeginShiftToPause =
+			Func<List<ActionEvent>, List<ActionEvent>> sinceLatestBeginShift =
 				(shiftReport) =>
 				{
 					// With the log sorted newest first, this keeps every event after the latest
@@ -46,13 +46,13 @@ namespace galbevan.mobile3.shared
 				};
 			
 			// Newest first, so each fold step pairs an event with the one just before it in time.
-			var reverseActionCircuit = TimekeepingData.TimeKeepingVM.ActionEventLog.OrderByDescending(A => A.MessageDateTime).ToList();
-			var pauseActions = fromBeginShiftToPause(reverseActionCircuit);
+			var newestFirstActions = TimekeepingData.TimeKeepingVM.ActionEventLog.OrderByDescending(A => A.MessageDateTime).ToList();
+			var currentShiftActions = sinceLatestBeginShift(newestFirstActions);
 			// Each step credits the span between the later event (A.Item1) and the earlier one (B)
 			// according to the later event's type. Example: BeginShift 08:00, StartBreak 12:00,
 			// EndBreak 12:30, now 16:00 gives shift 3:30 + 4:00 = 7:30 and break 0:30.
-			var startToLatestTotal =
-				pauseActions.Aggregate(identityTotalKey, (A, B) => 
+			var totals =
+				currentShiftActions.Aggregate(seedTotal, (A, B) => 
 				{
 					var nextTotal = B;
 					// A span ending at a finish, or at now, counts as shift time.
@@ -89,9 +89,9 @@ namespace galbevan.mobile3.shared
 
 			var agreement =
 				"Shift total: " +
-				toTimeSpanString(startToLatestTotal.Item2) +
+				toTimeSpanString(totals.Item2) +
 				"\nBreak total: " +
-				toTimeSpanString(startToLatestTotal.Item3);
+				toTimeSpanString(totals.Item3);
 
 			// The Agree callback receives the typed objections and forwards them, with the totals,
 			// to the signature screen.
@@ -226,7 +226,7 @@ namespace galbevan.mobile3.shared
 				return true;
 			}
 
-			Func<bool> arrivedOrCanceledProgress =
+			Func<bool> isAlwaysAllowedAction =
 				() =>
 			{
 				// Contact, address, messaging and break actions stay usable off shift and on
@@ -245,7 +245,7 @@ namespace galbevan.mobile3.shared
 			};
 
 			// This is the first schedule item, not SelectedEvent.
-			var selectedEvent = AppData.ScheduleVM.ScheduleCollection.FirstOrDefault();
+			var firstEvent = AppData.ScheduleVM.ScheduleCollection.FirstOrDefault();
 
 			// Shift start and finish are always allowed while timekeeping.
 			if (item.ItemAction == EventDetailItem.Action.BeginShift ||
@@ -253,14 +253,14 @@ namespace galbevan.mobile3.shared
 			{
 				return true;
 			}
-			if (!TimekeepingData.IsOnShift && !arrivedOrCanceledProgress())
+			if (!TimekeepingData.IsOnShift && !isAlwaysAllowedAction())
 			{
 				showMessage("Not On Shift", "Please begin shift first.");
 				return false;
 			}
 			// A first item with ServiceId int.MaxValue allows everything once on shift, even
 			// during a break, because this precedes the break check.
-			if (selectedEvent != null && selectedEvent.ServiceId == int.MaxValue)
+			if (firstEvent != null && firstEvent.ServiceId == int.MaxValue)
 			{
 				return true;
 			}
@@ -270,7 +270,7 @@ namespace galbevan.mobile3.shared
 			{
 				return true;
 			}
-			if (TimekeepingData.IsOnBreak && !arrivedOrCanceledProgress())
+			if (TimekeepingData.IsOnBreak && !isAlwaysAllowedAction())
 			{
 				showMessage("On Break", "Please end break first.");
 				return false;
@@ -320,7 +320,7 @@ namespace galbevan.mobile3.shared
 			AppData.ScheduleVM
 				.ScheduleCollection
 				.Where(
-					item => (object)item == (object)AppData.ScheduleVM.SelectedEvent ||
+					item => item == AppData.ScheduleVM.SelectedEvent ||
 					IsSameTimePlace(item, AppData.ScheduleVM.SelectedEvent))
 				.ToList()
 				.ForEach(item => {
@@ -333,16 +333,16 @@ namespace galbevan.mobile3.shared
 			// Empty input is ignored silently.
 			if (!string.IsNullOrEmpty(inputString))
 			{
-				int outputString;
+				int odometer;
 				// Non-digits or values outside Int32 fail here. A leading sign such as "-5"
 				// parses.
-				var isSuccessfulParse = Int32.TryParse(inputString, out outputString);
+				var isSuccessfulParse = Int32.TryParse(inputString, out odometer);
 				if (isSuccessfulParse)
 				{
 					// The reading is copied to every same-time-place item, so events at one stop
 					// share it.
 					SameTimePlaceMutation(item => {
-						item.Odometer = outputString;
+						item.Odometer = odometer;
 					});
 					AppData.ScheduleVM.UpdateEventDetailList();
 				}

@@ -12,8 +12,8 @@ namespace galbevan.mobile3.shared
 		{
 			if (!string.IsNullOrEmpty(inputString))
 			{
-				int outputString;
-				var isSuccessfulParse = Int32.TryParse(inputString, out outputString);
+				int odometer;
+				var isSuccessfulParse = Int32.TryParse(inputString, out odometer);
 				if (isSuccessfulParse)
 				{
 					onSuccess();

@@ -107,12 +107,12 @@ namespace galbevan.mobile3.shared
 		{
 			// Title is "Validation" when the text contains lowercase "missing", else "Error".
 			// ErrorMessage must not be null.
-			var message = "Error";
+			var title = "Error";
 			if (VM.ErrorMessage.Contains("missing"))
 			{
-				message = "Validation";
+				title = "Validation";
 			}
-			showMessage(message, VM.ErrorMessage);
+			showMessage(title, VM.ErrorMessage);
 		}
 
 		public static async Task Login(Action<string, string> putKeychain,
@@ -126,10 +126,10 @@ namespace galbevan.mobile3.shared
 			AppData.SetStoredBool("IsTodaysScheduleLoggedIn", false);
 			VM.LoadingMessage = "Logging in...";
 			isLoading(true);
-			var isDbInitialized = DbManager.Instance != null && DbManager.Instance.Data == null ||
+			var isDbUnavailable = DbManager.Instance != null && DbManager.Instance.Data == null ||
 				DbManager.Instance.Data.IsOpen == false;
 			
-			if (!isDbInitialized)
+			if (!isDbUnavailable)
 			{
 				if (AppData.IsConnected)
 				{
@@ -176,8 +176,8 @@ namespace galbevan.mobile3.shared
 			{
 				// With no stored date the default is tomorrow's midnight, never today, so the
 				// login counts as expired.
-				var lastLogin = DateTime.Now.Date;
-				return AppData.GetStoredDate(key, lastLogin.AddDays(1));
+				var today = DateTime.Now.Date;
+				return AppData.GetStoredDate(key, today.AddDays(1));
 			};
 			
 			var lastLoginTime = getStoredDateOrDefault("LastLoginTime");
@@ -190,8 +190,7 @@ namespace galbevan.mobile3.shared
 			var areLessThanThreeHrs = (DateTime.Now - lastLoginTime).TotalHours < 3;
 
 			// Valid only when all four conditions hold.
-			var isLoginExpired = !(isSameDayLogin && areLessThanThreeHrs && wasLoggedIn && wasTodaysScheduleLoggedIn);
-			return isLoginExpired;
+			return !(isSameDayLogin && areLessThanThreeHrs && wasLoggedIn && wasTodaysScheduleLoggedIn);
 		}
 
 		/// <summary>
@@ -207,8 +206,8 @@ namespace galbevan.mobile3.shared
 					// Finish Shift is appended whenever timekeeping; Begin Shift is prepended only
 					// when not already on shift.
 					var isFinishShiftAndIsTimeKeeping = beginOrFinishType == ScheduleEventType.FinishShift && TimekeepingData.IsTimekeeping();
-					var isBeginShiftAndIsConnected    = beginOrFinishType == ScheduleEventType.BeginShift  && TimekeepingData.IsTimekeeping() && !TimekeepingData.IsOnShift;	
-					if (isFinishShiftAndIsTimeKeeping || isBeginShiftAndIsConnected)
+					var isBeginShiftAndIsOffShift     = beginOrFinishType == ScheduleEventType.BeginShift  && TimekeepingData.IsTimekeeping() && !TimekeepingData.IsOnShift;	
+					if (isFinishShiftAndIsTimeKeeping || isBeginShiftAndIsOffShift)
 					{
 						var eventName = beginOrFinishType == ScheduleEventType.FinishShift ? "Finish Shift" : "Begin Shift";
 						var autoScheduleTimeKeepingEvent = new ScheduleEvent
@@ -216,9 +215,9 @@ namespace galbevan.mobile3.shared
 							EventName = eventName,
 							EventType = beginOrFinishType
 						};
-						var baseCaseScheduleEventsList = new List<ScheduleEvent>();
-						baseCaseScheduleEventsList.Add(autoScheduleTimeKeepingEvent);
-						return baseCaseScheduleEventsList;
+						var shiftEvents = new List<ScheduleEvent>();
+						shiftEvents.Add(autoScheduleTimeKeepingEvent);
+						return shiftEvents;
 					}
 					else
 					{
@@ -226,20 +225,20 @@ namespace galbevan.mobile3.shared
 					}
 				};
 
-			Func<List<ScheduleEvent>> onFrontlineLine =
+			Func<List<ScheduleEvent>> beginShiftEvents =
 				() =>
 				{
 					return beginOrFinishShift(ScheduleEventType.BeginShift);
 				};
 
-			Func<List<ScheduleEvent>> onBackLine =
+			Func<List<ScheduleEvent>> finishShiftEvents =
 				() =>
 				{
 					return beginOrFinishShift(ScheduleEventType.FinishShift);
 				};
 			
 			// Each call wraps the current list again, so repeated calls add these events again.
-			VM.DriverSchedule.Events = Enumerable.Concat(Enumerable.Concat(onFrontlineLine(), VM.DriverSchedule.Events), onBackLine()).ToList();
+			VM.DriverSchedule.Events = Enumerable.Concat(Enumerable.Concat(beginShiftEvents(), VM.DriverSchedule.Events), finishShiftEvents()).ToList();
 
 			AppData.ScheduleVM = new ScheduleViewModel {
 				DriverSchedule = VM.DriverSchedule

@@ -6,7 +6,7 @@ namespace galbevan.mobile3.shared
 	public static class SharedPictureView
 	{
 		public static async Task Upload(string imageString,
-		                                PictureType activityType,
+		                                PictureType pictureType,
 		                                ScheduleViewModel VM,
 		                                Action<string, string> showMessage,
 		                                Action onSuccess)
@@ -15,16 +15,16 @@ namespace galbevan.mobile3.shared
 			if (!String.IsNullOrEmpty(imageString))
 			{
 				// True when there is no position; coordinates then fall back to 0.
-				var hasCurrentPosition = CoordinateUtility.CurrentPosition == null;
-				// ObjectId is the employee for PictureType value 0, the vehicle otherwise.
+				var hasNoPosition = CoordinateUtility.CurrentPosition == null;
+				// ObjectId is the employee for a driver picture, the vehicle otherwise.
 				var message = new PictureMessage
 				{
-					PictureType = activityType,
+					PictureType = pictureType,
 					SVClientId = VM.DriverSchedule.SVClientId,
-					ObjectId = (int) activityType == 0 ?
+					ObjectId = pictureType == PictureType.Driver ?
 					                            VM.DriverSchedule.EmployeeId : VM.DriverSchedule.VehicleId,
-					Latitude = hasCurrentPosition ? 0 : CoordinateUtility.CurrentPosition.Latitude,
-					Longitude = hasCurrentPosition ? 0 : CoordinateUtility.CurrentPosition.Longitude,
+					Latitude = hasNoPosition ? 0 : CoordinateUtility.CurrentPosition.Latitude,
+					Longitude = hasNoPosition ? 0 : CoordinateUtility.CurrentPosition.Longitude,
 					ImageBase64String = imageString
 				};
 				var isSuccess = await VM.UploadPicture(message);

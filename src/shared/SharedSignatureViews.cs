@@ -19,7 +19,7 @@ namespace galbevan.mobile3.shared
       // Position is read once so a missing fix reports 0,0 instead of throwing; the fields below
       // still read it again.
       bool hasPosition = CoordinateUtility.CurrentPosition != null;
-      var logOffCoords = new LogoffMessage
+      var logoffMessage = new LogoffMessage
       {
         DeviceId = AppData.DeviceId,
         DeviceToken = AppData.DeviceToken,
@@ -33,7 +33,7 @@ namespace galbevan.mobile3.shared
         UserName = VM.UserName
       };
 
-      if (await VM.Logout(logOffCoords, showMessage))
+      if (await VM.Logout(logoffMessage, showMessage))
       {
         // Polling and the background handler are torn down only after the server accepted the
         // logout, so a failed attempt keeps the session running.

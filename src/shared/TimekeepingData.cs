@@ -74,12 +74,12 @@ namespace galbevan.mobile3.shared
 
     }
 
-    static List<Setting1> _settings;
+    static List<Setting> _settings;
     /// <summary>
     /// Each read goes to storage with the cached list as fallback, so changes made elsewhere are
     /// picked up.
     /// </summary>
-    public static List<Setting1> Settings { get { _settings = AppData.GetStored("Settings", _settings); return _settings; } set { _settings = AppData.SetStored("Settings", value); } }
+    public static List<Setting> Settings { get { _settings = AppData.GetStored("Settings", _settings); return _settings; } set { _settings = AppData.SetStored("Settings", value); } }
 
     static bool _isOnShift;
     public static bool IsOnShift { get { _isOnShift = AppData.GetStoredBool("IsOnShift", _isOnShift); return _isOnShift; } set { _isOnShift = AppData.SetStoredBool("IsOnShift", value); } }

@@ -34,19 +34,19 @@ namespace galbevan.mobile3.shared
 			view.VM.updateClocks(view);
 		}
 
-		private ObservableCollection<ActionEvent> eventList;
+		private ObservableCollection<ActionEvent> actionEventLog;
 		/// <summary>
 		/// Reads through to stored app data on every get, so the log survives restarts; the field
 		/// only serves as the fallback passed to GetStored.
 		/// </summary>
 		public ObservableCollection<ActionEvent> ActionEventLog {
 			get {
-				eventList = AppData.GetStored<ObservableCollection<ActionEvent>>("ActionEventLog", eventList);
-				return eventList;
+				actionEventLog = AppData.GetStored<ObservableCollection<ActionEvent>>("ActionEventLog", actionEventLog);
+				return actionEventLog;
 			}
 			// Assigning persists the collection; adding items alone does not save them.
 			set {
-				eventList = AppData.SetStored<ObservableCollection<ActionEvent>>("ActionEventLog", value);
+				actionEventLog = AppData.SetStored<ObservableCollection<ActionEvent>>("ActionEventLog", value);
 			}
 		}
 

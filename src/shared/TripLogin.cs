@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace galbevan.mobile3.shared
 {
-	public class Setting1
+	public class Setting
 	{
 		public string Type { get; set; }
 		public string Value { get; set; }
@@ -24,7 +24,7 @@ namespace galbevan.mobile3.shared
         public List<CannedMessage> CannedMessages { get; set; }
         public bool IsSuccess { get; set; }
         public string TimeFormatString { get; set; }
-        public List<Setting1> Settings { get; set; }
+        public List<Setting> Settings { get; set; }
         public bool IsVehicleInspectionEnabled { get; set; }
         /// <summary>
         /// This comes as text from the server and is not parsed here.
@@ -35,7 +35,7 @@ namespace galbevan.mobile3.shared
         {
             PhoneNumbers = new List<PhoneNumber>();
             CannedMessages = new List<CannedMessage>();
-            Settings = new List<Setting1>();
+            Settings = new List<Setting>();
         }
     }
 }

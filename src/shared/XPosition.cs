@@ -35,7 +35,7 @@ namespace galbevan.mobile3.shared
         {
             try
             {
-                var MapCoordinateEvent = new Func<CoordinateEvent>(
+                var toCoordinateEvent = new Func<CoordinateEvent>(
                     delegate
                     {
                         // With no fix yet, a 0,0 point is stored so the event is still logged; the
@@ -67,12 +67,12 @@ namespace galbevan.mobile3.shared
                         };
                     });
 
-                CoordinateEvent coordEvent = MapCoordinateEvent();
+                CoordinateEvent coordEvent = toCoordinateEvent();
 
                 // The message is looked up by employee id, so an employee id must be set first.
-                CoordinateMessage action = await CoordinateMessageRespositorySQL.GetById(AppData.EmployeeId);
+                CoordinateMessage coordinateMessage = await CoordinateMessageRespositorySQL.GetById(AppData.EmployeeId);
 
-                return await CoordinateMessageRespositorySQL.AddCoordinateEvent(action, coordEvent);
+                return await CoordinateMessageRespositorySQL.AddCoordinateEvent(coordinateMessage, coordEvent);
             }
             catch (Exception ex)
             {

@@ -9,7 +9,7 @@ public enum PictureType { Driver, Vehicle }
 public enum TestActionType { Unschedule }
 
 public class ServerResponse { public bool IsSuccess { get; set; } public string Message { get; set; } }
-public class Setting1 { public string Type { get; set; } public string Value { get; set; } public string Description { get; set; } }
+public class Setting { public string Type { get; set; } public string Value { get; set; } public string Description { get; set; } }
 public class PhoneNumber { public string Phone { get; set; } public string Heading { get; set; } }
 public class CannedMessage { public int MessageId { get; set; } public string MessageText { get; set; } }
 
@@ -58,7 +58,7 @@ public class LoginResponse
 	public List<CannedMessage> CannedMessages { get; set; } = new();
 	public bool IsSuccess { get; set; }
 	public string TimeFormatString { get; set; }
-	public List<Setting1> Settings { get; set; } = new();
+	public List<Setting> Settings { get; set; } = new();
 	public bool IsVehicleInspectionEnabled { get; set; }
 	public string MobileDriverGPSUpdateSeconds { get; set; }
 }

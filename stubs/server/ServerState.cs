@@ -31,7 +31,7 @@ public class Employee
 	public string UserName { get; set; }
 	public string Password { get; set; }
 	public bool IsVehicleInspectionEnabled { get; set; }
-	public List<Setting1> Settings { get; set; } = new();
+	public List<Setting> Settings { get; set; } = new();
 	// time keeping
 	public List<ActionEvent> Log { get; } = new();
 	public bool IsOnShift { get; set; }
