@@ -29,12 +29,12 @@ public partial class DatePickerFragment : DialogFragment, DatePickerDialog.IOnDa
         // is one past today.
         DatePickerDialog dialog = new DatePickerDialog(Activity, this, currently.Year, currently.Month - 1, currently.Day + 1);
 
-        DateTime dt1 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         DateTime tomorrow = DateTime.UtcNow.AddDays(1);
-        TimeSpan ts2 = tomorrow - dt1;
+        TimeSpan sinceEpoch = tomorrow - unixEpoch;
         // MinDate takes milliseconds since the Unix epoch, so tomorrow is the earliest date that
         // can be picked. This is meant for future-schedule sign-in.
-        dialog.DatePicker.MinDate = (long)ts2.TotalMilliseconds;
+        dialog.DatePicker.MinDate = (long)sinceEpoch.TotalMilliseconds;
         return dialog;
     }
 

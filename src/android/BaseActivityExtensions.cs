@@ -72,12 +72,12 @@ namespace galbevan.mobile3.android
             // in place when the signature screen loads.
             ActivityBridge.FinishedLoading = new Action<object>(activity =>
             {
-                var vm = (SignatureActivity)activity;
-                vm.ActionType = actionType;
-                vm.UponSaveActionSuccess = uponSaveActionSuccess;
-                vm.Agreement = agreement;
-                vm.Objections = objections;
-                vm.ActionEvent = actionEvent;
+                var signatureActivity = (SignatureActivity)activity;
+                signatureActivity.ActionType = actionType;
+                signatureActivity.UponSaveActionSuccess = uponSaveActionSuccess;
+                signatureActivity.Agreement = agreement;
+                signatureActivity.Objections = objections;
+                signatureActivity.ActionEvent = actionEvent;
             });
 
             that.StartActivity(new Intent(that, typeof(SignatureActivity)));
@@ -97,7 +97,7 @@ namespace galbevan.mobile3.android
         }
         public static void RegisterEvents<T>(this T obj) where T : Activity, IHandlers
         {
-            IHandlers xobj = (IHandlers)obj;
+            IHandlers handlers = obj;
             // Scans public and non-public instance properties of the concrete type T. Each
             // property can receive UI, custom-event and model hooks in the same pass.
             foreach (PropertyInfo propInfo in typeof(T).GetProperties(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
@@ -108,7 +108,7 @@ namespace galbevan.mobile3.android
                 // skipped.
                 if (Ctrl.ControlList.Contains(type.Name))
                 {
-                    Ctrl.HookUIControl(propInfo.GetValue(obj), (IHandlers)obj);
+                    Ctrl.HookUIControl(propInfo.GetValue(obj), obj);
                 }
 
                 //Hooking up 3rd party ui controll actions
@@ -148,7 +148,7 @@ namespace galbevan.mobile3.android
                     // The model property must be non-null here. Nothing in RegisterEvents catches
                     // the exception if it is null.
                     var eventfullObj = (INotifyPropertyChanged)propInfo.GetValue(obj);
-                    eventfullObj.PropertyChanged += xobj.ViewEventHandler;
+                    eventfullObj.PropertyChanged += handlers.ViewEventHandler;
 
                     //Collection changes
                     foreach (var subPropInfo in eventfullObj.GetType().GetProperties(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
@@ -156,8 +156,8 @@ namespace galbevan.mobile3.android
                         var hasCollChanges = subPropInfo.PropertyType.GetInterface("INotifyCollectionChanged");
                         if (hasCollChanges != null)
                         {
-                            var hasCollChanges1 = (INotifyCollectionChanged)subPropInfo.GetValue(eventfullObj);
-                            if (hasCollChanges1 != null) { hasCollChanges1.CollectionChanged += xobj.ViewEventHandler; }
+                            var collection = (INotifyCollectionChanged)subPropInfo.GetValue(eventfullObj);
+                            if (collection != null) { collection.CollectionChanged += handlers.ViewEventHandler; }
                         }
                     }
                 }
@@ -170,14 +170,14 @@ namespace galbevan.mobile3.android
             // one stay hooked.
             try
             {
-                IHandlers xobj = (IHandlers)obj;
+                IHandlers handlers = obj;
                 foreach (PropertyInfo propInfo in typeof(T).GetProperties(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
                 {
                     //Unhook ui controls - example: Ctrl.UnHookUIControll(btnSubmit, this);
                     var type = propInfo.PropertyType;
                     if (Ctrl.ControlList.Contains(type.Name))
                     {
-                        Ctrl.UnHookUIControll(propInfo.GetValue(obj), (IHandlers)obj);
+                        Ctrl.UnHookUIControll(propInfo.GetValue(obj), obj);
                     }
 
                     //UnHooking up 3rd party ui controll actions
@@ -186,22 +186,20 @@ namespace galbevan.mobile3.android
                         foreach (var evtName in attribute.EventNames)
                         {
                             var prop = propInfo.GetValue(obj);
-                            var sType = prop.GetType();
-                            var evtInfo = sType.GetEvent(evtName);
+                            var evtInfo = prop.GetType().GetEvent(evtName);
                             if (evtInfo != null)
                             {
                                 var eventType = evtInfo.EventHandlerType;
-                                var objType = typeof(T);
-                                var handler = objType.GetMethod("ControlsHandler", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                                var handler = typeof(T).GetMethod("ControlsHandler", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
                                 if (handler != null)
                                 {
-                                    var addHandler = evtInfo.GetRemoveMethod();
+                                    var removeHandler = evtInfo.GetRemoveMethod();
                                     // A new delegate with the same target and method compares
                                     // equal to the one added in RegisterEvents, so the remove call
                                     // detaches it.
                                     Delegate delHandler = Delegate.CreateDelegate(eventType, obj, handler);
                                     var parms = new[] { delHandler };
-                                    addHandler.Invoke(prop, parms);
+                                    removeHandler.Invoke(prop, parms);
                                 }
                             }
                         }
@@ -212,7 +210,7 @@ namespace galbevan.mobile3.android
                     if (hasModelPropertyChanges != null)
                     {
                         var eventfullObj = (INotifyPropertyChanged)propInfo.GetValue(obj);
-                        eventfullObj.PropertyChanged -= xobj.ViewEventHandler;
+                        eventfullObj.PropertyChanged -= handlers.ViewEventHandler;
 
                         //Collection changes
                         foreach (var subPropInfo in eventfullObj.GetType().GetProperties(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
@@ -220,8 +218,8 @@ namespace galbevan.mobile3.android
                             var hasCollChanges = subPropInfo.PropertyType.GetInterface("INotifyCollectionChanged");
                             if (hasCollChanges != null)
                             {
-                                var hasCollChanges1 = (INotifyCollectionChanged)subPropInfo.GetValue(eventfullObj);
-                                if (hasCollChanges1 != null) { hasCollChanges1.CollectionChanged -= xobj.ViewEventHandler; }
+                                var collection = (INotifyCollectionChanged)subPropInfo.GetValue(eventfullObj);
+                                if (collection != null) { collection.CollectionChanged -= handlers.ViewEventHandler; }
                             }
                         }
                     }
@@ -575,10 +573,10 @@ namespace galbevan.mobile3.android
         }
         public static void PlaySoundFile(this Activity sender, int resourceId)
         {
-            Android.Media.MediaPlayer Player = Android.Media.MediaPlayer.Create(Application.Context, resourceId);
+            Android.Media.MediaPlayer player = Android.Media.MediaPlayer.Create(Application.Context, resourceId);
             // Released when the sound has played to its end.
-            Player.Completion += (s, e) => Player.Release();
-            Player.Start();
+            player.Completion += (s, e) => player.Release();
+            player.Start();
         }
         public static void NavigateActivity<T>(this Activity context, bool finish) where T : Activity
         {

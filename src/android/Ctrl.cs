@@ -82,15 +82,13 @@ namespace galbevan.mobile3.android
         /// </summary>
         public static int GetResourceId(string controlName)
         {
-            Type thisType = (typeof (Resource.Id));
-            FieldInfo field = null;
-            FieldInfo[] objs = thisType.GetFields();
+            Type idType = typeof (Resource.Id);
+            FieldInfo[] fields = idType.GetFields();
 
-            foreach (FieldInfo m in objs)
+            foreach (FieldInfo field in fields)
             {
-                if (m.Name.Equals(controlName))
+                if (field.Name.Equals(controlName))
                 {
-                    field = m;
                     return (int) field.GetValue(controlName);
                 }
             }

@@ -112,8 +112,8 @@ namespace galbevan.mobile3.android
             {
                 ActivityBridge.FinishedLoading = new Action<object>((object activity) =>
                {
-                   var signatures = (SignatureActivity)activity;
-                   signatures.ActionType = actionType;
+                   var signatureActivity = (SignatureActivity)activity;
+                   signatureActivity.ActionType = actionType;
                });
 
 
@@ -247,11 +247,11 @@ namespace galbevan.mobile3.android
             Location.AppLocations.ServiceStart(Application.Context);
         }
 
-        void ListItemClickHandler(object sent, EventArgs arged)
+        void ListItemClickHandler(object sender, EventArgs args)
         {
-            if (sent is ListView)
+            if (sender is ListView)
             {
-                var itemArg = (AdapterView.ItemClickEventArgs)arged;
+                var itemArg = (AdapterView.ItemClickEventArgs)args;
                 var item = dataSource.Items[itemArg.Position];
                 if (!SharedEventDetailView.IsTimekeepingAllowedAction(item, this.ShowMessage2))
                     return;
@@ -327,11 +327,11 @@ namespace galbevan.mobile3.android
             headerPanel.SetBackgroundColor(ColorManager.ProximityColor(VM.CurrentProximity));
         }
 
-        void ListItemLongClickHandler(object sent, EventArgs arged)
+        void ListItemLongClickHandler(object sender, EventArgs args)
         {
-            if (sent is ListView)
+            if (sender is ListView)
             {
-                var itemArg = (AdapterView.ItemLongClickEventArgs)arged;
+                var itemArg = (AdapterView.ItemLongClickEventArgs)args;
                 var item = dataSource.Items[itemArg.Position];
                 var selectedAction = item.ItemAction;
                 if (selectedAction == EventDetailItem.Action.Address)
@@ -347,12 +347,12 @@ namespace galbevan.mobile3.android
 
         void ShowMessageLog()
         {
-            var withMacros = new Dictionary<string, object>()
+            var pageValues = new Dictionary<string, object>()
                 {
                     { "IsDetailMessage", true},
                     { "PrePendMessage", VM.SelectedEvent.Name}
                 };
-            this.NavigateActivity<MessageLogActivity>(withMacros, false);
+            this.NavigateActivity<MessageLogActivity>(pageValues, false);
             Finish();
         }
 

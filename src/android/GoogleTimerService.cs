@@ -9,7 +9,7 @@ using galbevan.mobile3.shared;
 using Android.Content;
 using galbevan.mobile3.android;
 using System.Timers;
-using Location_Epsilon = Android.Locations.Location;
+using AndroidLocation = Android.Locations.Location;
 
 namespace galbevan.mobile3.android
 {
@@ -102,7 +102,7 @@ namespace galbevan.mobile3.android
 
         public void OnDisconnected() {}
 
-        public void OnLocationChanged(Location_Epsilon location)
+        public void OnLocationChanged(AndroidLocation location)
         {
             try
             {
@@ -172,7 +172,7 @@ namespace galbevan.mobile3.android
 
     public static class LocationExtension
     {
-        public static void UpdateProperties(this XPosition position, Location_Epsilon loc)
+        public static void UpdateProperties(this XPosition position, AndroidLocation loc)
         {
             position.Latitude = loc.Latitude;
             position.Longitude = loc.Longitude;

@@ -143,9 +143,9 @@ namespace galbevan.mobile3.android
             };
         }
 
-        public static void IfIsLoading(BaseViewModel VM, Android.App.Activity view)
+        public static void IfIsLoading(BaseViewModel VM, Android.App.Activity that)
         {
-            VM.IfIsLoading(Helpers.IsShowing(VM, view), Helpers.IsNotShowing(view));
+            VM.IfIsLoading(Helpers.IsShowing(VM, that), Helpers.IsNotShowing(that));
         }
 
         public static Action<bool> IsLoading(Android.App.Activity that)
@@ -178,9 +178,9 @@ namespace galbevan.mobile3.android
                     }
                 };
             }
-            catch(Exception ERR)
+            catch(Exception ex)
             {
-                Insightful.Report(ERR, new Dictionary<string, string> { { "where", "IsLoading" } });
+                Insightful.Report(ex, new Dictionary<string, string> { { "where", "IsLoading" } });
             }
             // Reached only if the try block threw.
             return (isLoading) => Insightful.Report(new Exception("implausible but just in case"), new Dictionary<string, string> { { "isLoading", isLoading.ToString() } });

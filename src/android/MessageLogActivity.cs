@@ -70,7 +70,7 @@ namespace galbevan.mobile3.android
                 this.CreateControls<MessageLogActivity>();
                 this.RegisterEvents<MessageLogActivity>();
 
-                this.dataSource = new MessageLogDataSource((this).LayoutInflater, VM.MessageQueue.ToArray());
+                this.dataSource = new MessageLogDataSource(this.LayoutInflater, VM.MessageQueue.ToArray());
                 this.MessageConvoList.Adapter = this.dataSource;
                 var returnedMsgs = AppData.LoginVM.CannedMessages.Select(x => x.MessageText).ToList();
                 //The first message in the spinner drop down should never get sent...
@@ -87,7 +87,7 @@ namespace galbevan.mobile3.android
                 }
                 // The editor is shown unless IsAllMessages is set, in which case the message list
                 // is shown.
-                this.ToggleLayout(IsAllMessages ? false : true);
+                this.ToggleLayout(!IsAllMessages);
             }
             catch (Exception ex)
             {
@@ -181,7 +181,7 @@ namespace galbevan.mobile3.android
                 {
                     this.txtMessage.Text = string.Empty;
                     this.cannedMessageList.SetSelection(0);
-                    this.dataSource = new MessageLogDataSource((this).LayoutInflater, VM.MessageQueue.ToArray());
+                    this.dataSource = new MessageLogDataSource(this.LayoutInflater, VM.MessageQueue.ToArray());
                     this.MessageConvoList.Adapter = this.dataSource;
                     this.ToggleLayout(false);
                 };

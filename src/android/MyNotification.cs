@@ -46,10 +46,10 @@ namespace galbevan.mobile3.android
                 message = msg;
             }
 
-            var inCome = new Intent(Application.Context, inType);
+            var intent = new Intent(Application.Context, inType);
             // notificationId doubles as the request code, so each notification keeps its own
             // PendingIntent instead of UpdateCurrent overwriting the previous one's.
-            var pendingIntent = PendingIntent.GetActivity(Application.Context, notificationId, inCome,PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetActivity(Application.Context, notificationId, intent,PendingIntentFlags.UpdateCurrent);
             var builder = new Notification.Builder(Application.Context)
                 .SetContentTitle(title)
                 .SetContentIntent(pendingIntent)
@@ -57,9 +57,9 @@ namespace galbevan.mobile3.android
                 .SetContentText(message)
                 .SetAutoCancel(true)
                 .SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification));
-            Notification notfy = builder.Build();
+            Notification notification = builder.Build();
             var manager = Application.Context.GetSystemService(Context.NotificationService) as NotificationManager;
-            manager.Notify(notificationId, notfy);
+            manager.Notify(notificationId, notification);
             // Counting down gives each notification a fresh id, so earlier ones are not replaced.
             // The first uses 2147483647 and the next 2147483646.
             notificationId--;

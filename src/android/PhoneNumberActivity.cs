@@ -201,9 +201,9 @@ namespace galbevan.mobile3.android
                     // change between building the adapter and the tap; otherwise the wrong number
                     // is dialled or the index is out of range.
                     var position = ((AdapterView.ItemClickEventArgs)args).Position;
-                    var phoneModule = VM.PhoneNumbers[position];
+                    var phoneNumber = VM.PhoneNumbers[position];
 
-                    this.PerformCall(phoneModule.Phone);
+                    this.PerformCall(phoneNumber.Phone);
                 }
             }
             catch (Exception ex)

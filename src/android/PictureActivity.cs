@@ -28,7 +28,7 @@ namespace galbevan.mobile3.android
         /// Static fields outlive this activity instance, so the photo survives the activity being
         /// recreated within the same process.
         /// </summary>
-        static PictureType activityType;
+        static PictureType pictureType;
         public Button addDriverPicture { get; private set; }
         
         public Button addVehiclePicture { get; private set; }
@@ -171,19 +171,19 @@ namespace galbevan.mobile3.android
                 this.ShowMessage2("Cancelled", "Please try again if needed.");
                 return;
             }
-            var x = data.GetMediaFileExtraAsync(this).ContinueWith(t =>
+            data.GetMediaFileExtraAsync(this).ContinueWith(t =>
             {
                 try
                 {
                     BitmapFactory.Options options = new BitmapFactory.Options();
-                    using (Bitmap imageBitmap2 = BitmapFactory.DecodeFile(t.Result.Path, options))
+                    using (Bitmap decodedBitmap = BitmapFactory.DecodeFile(t.Result.Path, options))
                     {
                         ExifInterface exif = new ExifInterface(t.Result.Path);
                         string orientation = exif.GetAttribute(ExifInterface.TagOrientation);
                         // Width is fixed at 1200 and height keeps the aspect ratio. The multiplication
                         // comes before the integer division so precision is not lost, e.g. 4000x3000
                         // gives 1200x900.
-                        Bitmap bitmap = Bitmap.CreateScaledBitmap(imageBitmap2, 1200, (1200 * imageBitmap2.Height) / imageBitmap2.Width, false);
+                        Bitmap bitmap = Bitmap.CreateScaledBitmap(decodedBitmap, 1200, (1200 * decodedBitmap.Height) / decodedBitmap.Width, false);
                         Matrix matrix = new Matrix();
                         // The EXIF orientation is read as a string, so it is compared with the enum's
                         // numeric value as text. Any other orientation leaves the matrix as identity.
@@ -291,17 +291,17 @@ namespace galbevan.mobile3.android
             {
                 if (sender == addDriverPicture)
                 {
-                    activityType = PictureType.Driver;
+                    pictureType = PictureType.Driver;
                     CapturePhoto();
                 }
                 else if (sender == addVehiclePicture)
                 {
-                    activityType = PictureType.Vehicle;
+                    pictureType = PictureType.Vehicle;
                     CapturePhoto();
                 }
                 else if (sender == savePicture)
                 {
-                    await SharedPictureView.Upload(imageString, activityType, VM, this.ShowMessage2, ResetImage);
+                    await SharedPictureView.Upload(imageString, pictureType, VM, this.ShowMessage2, ResetImage);
                 }
             }
             catch (Exception ex) { Insightful.Report(ex); }

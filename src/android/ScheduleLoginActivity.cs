@@ -144,7 +144,7 @@ namespace galbevan.mobile3.android
                         #region
                         case "login_run":
                             var siteKvp = await AppData.SiteRepo.GetSiteByShortName(LoginVM.Site);
-                            AppData.ApiRoot = (siteKvp == null ? "uns" : siteKvp.Value.ServiceUrl) + $"{ApiServices.Run}";
+                            AppData.ApiRoot = (siteKvp == null ? "uns" : siteKvp.Value.ServiceUrl) + ApiServices.Run;
 
                             this.ShowMessage10("Choose Endpoint", "Please choose an endpoint.", "Prod", () =>
                             {

@@ -264,9 +264,6 @@ namespace galbevan.mobile3.android
 		/// </summary>
 		private async void DoSave(Func<ActionType,string,string,string,ActionEvent, Task<bool>> saveAction)
 		{
-			// First decide what screen to redirect
-			Action goBack = StartNextScreen;
-
 			using (var stream = new System.IO.MemoryStream())
 			{
 				var img = signature.GetImage();
@@ -281,7 +278,7 @@ namespace galbevan.mobile3.android
 				// either way.
 				if (success)
 				{
-					goBack();
+					StartNextScreen();
 				}
 			}
 		}
